@@ -14,6 +14,7 @@ namespace Dalleno.CE.Control
 		public delegate int ERequest(DallenoControl sender, string pstrCmd, string pstrCmdData, out string pstrRspData, out bool pblnSendResponse);
 		public delegate void ERequestWhoIs(ref string pstrWhoIsXML);
 		public delegate void EStatus(string pstrStatus);
+		public enum eRspStatus { SUCCESS = 0, FAILURE, FAILED_SEND_LIST, FAILED_SEND_FAILED, FAILED_SAVE, FAILED_SEND_CONFIG, FAILURE_UNRECOGNIZED, FAILURE_UNKNOWN }
 
 		//Internal Member Declarations...
         public event ERequest ERequestEvent;

@@ -12,8 +12,8 @@ namespace Dalleno.CE.Control
 	{
 
 		// Additional variables...
-        public static string MainPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
-        public static string LogPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+        public static string MainPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+        public static string LogPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 
         public Utility()
         {
