@@ -34,3 +34,37 @@ public class PtyPair : IDisposable
 		try { mobjSocat.Kill(); mobjSocat.WaitForExit(); } catch { }
 	}
 }
+
+/// <summary>The controller board stand-in on the far end of a pty pair.</summary>
+public class BoardProcess : IDisposable
+{
+	public PtyPair Pty;
+	public string Settings;
+	private Process mobjBoard;
+
+	public BoardProcess(int pintPort, string pstrSettings)
+	{
+		Pty = new PtyPair(pintPort);
+		Settings = Path.Combine(Pty.Folder, "board" + pintPort + ".txt");
+		File.WriteAllText(Settings, pstrSettings);
+		mobjBoard = Process.Start(new ProcessStartInfo("mono",
+			"\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Board.exe") + "\" \"" + Pty.Peer + "\" \"" + Settings + "\"")
+			{ UseShellExecute = false, RedirectStandardError = true });
+		mobjBoard.ErrorDataReceived += delegate { };
+		mobjBoard.BeginErrorReadLine();
+		Thread.Sleep(700);
+	}
+
+	/// <summary>Changes the model; the board reads the file again when it changes.</summary>
+	public void Set(string pstrSettings)
+	{
+		File.WriteAllText(Settings, pstrSettings);
+		File.SetLastWriteTimeUtc(Settings, DateTime.UtcNow.AddSeconds(1));
+	}
+
+	public void Dispose()
+	{
+		try { mobjBoard.Kill(); mobjBoard.WaitForExit(); } catch { }
+		Pty.Dispose();
+	}
+}
