@@ -2,6 +2,7 @@ using System;
 using System.Runtime.InteropServices;
 using System.Text;
 using Dalleno.CE.DeviceIO;
+using Dalleno.CE.Control;
 
 namespace Bite3
 {

@@ -1,8 +1,8 @@
 using System;
 using System.IO;
-using NZlib;
-using NZlib.Compression;
-using NZlib.Streams;
+using ICSharpCode.SharpZipLib;
+using ICSharpCode.SharpZipLib.Zip.Compression;
+using ICSharpCode.SharpZipLib.Zip.Compression.Streams;
 
 namespace Bite3
 {

@@ -20,9 +20,7 @@ using System.Windows.Forms;
 
 
 
-using dalleno.DeviceIO;
 
-using dalleno.Utility;
 
 
 
@@ -264,7 +262,7 @@ namespace Bite3
 
 				// Get runtime info
 
-				Location = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+				Location = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 
 				// The mere presence of a file named "debug" or "trace" beside the assembly
 				// switches these modes on; the file's content is not read.
@@ -491,7 +489,7 @@ namespace Bite3
 					try
 
 					{
-                        Location = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+                        Location = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 
 						DebugMode = File.Exists(Location + "\\debug");
 

@@ -6,6 +6,7 @@ using System.Drawing.Imaging;
 using System.Threading;
 using Dalleno.CE.Control;
 using Dalleno.CE.DeviceIO;
+using clsCommPort = Dalleno.CE.DeviceIO.clsCommPort;
 
 namespace Bite3
 {

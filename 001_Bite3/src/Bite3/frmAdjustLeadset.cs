@@ -42,7 +42,7 @@ namespace Bite3
             this.mBusy = false;
             this.mbRequestExit = false;
             this.mErrCtr = 0;
-            this.mStrapTest = new clsTest(MegohmType.Four);
+            this.mStrapTest = new clsTest(3);
             // The red button handler is attached in the constructor rather than in Load, so
             // presses are already recorded before the form is shown. Dispose removes it.
             utility.gobjMain.mclsMessageListener.ERedButton += new MessageListener.hRedButton(this.RedButtonDetected);

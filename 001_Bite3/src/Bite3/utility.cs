@@ -1,5 +1,6 @@
 using Dalleno.CE.Control;
 using Dalleno.CE.DeviceIO;
+using clsCommPort = Dalleno.CE.Control.clsCommPort;
 using System;
 using System.Collections;
 using System.Drawing;
@@ -24,6 +25,10 @@ namespace Bite3
 		public static clsConfigStrings		gobjConfigStrings;
 		public static CultureInfo			gobjCI;
 		public static frmMain				gobjMain;
+
+		// A DFT magnitude of N samples of amplitude A is A*N/2, so RMS amps = magnitude * sqrt(2) / N
+		// (frmSpectrum: 1200 samples already scaled to amps).
+		public const double ACV_AIN_RAW_TO_I_RMS_AMP = 1.4142135623730951 / 1200;
 
 		// Shutdown timers...
 		private static System.Threading.Timer	mobjShutdown;
@@ -114,7 +119,7 @@ namespace Bite3
 			CleanUp();
 
 			// Turn off the machine...
-			CEAPI.WRITE_PORT_UCHAR((ushort)0x182, (byte)0x08);
+			Dalleno.CE.DeviceIO.CEAPI.WRITE_PORT_UCHAR((ushort)0x182, (byte)0x08);
 			while (true)
 			{
 			}

@@ -2,7 +2,7 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 
-namespace Dalleno.CE.BITE3 
+namespace Bite3 
 {	
 	public class frmSystemStatus : System.Windows.Forms.Form
 	{
