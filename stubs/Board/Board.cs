@@ -4,8 +4,10 @@
 // the instrument's own state from key=value settings (command line, or a settings file that is
 // read again whenever it changes):
 //   CellVolts, CellImpedance (ohm), StrapResistance (ohm), Touch (C cell, S strap, L leads only,
-//   R reversed, O over-voltage, E fault), Leadset (1-6), CTType (0-6), Trigger (0/1),
-//   RippleAmps and RippleHz (ripple or float current through the string), BattVolts (raw, before
+//   R reversed, O over-voltage, E fault), Leadset (1-6), CTType (0-6), Trigger (a change to 1 is
+//   a press of the trigger leadset's button, held until CT 0 resets it),
+//   RippleAmps and RippleHz (ripple current through the string), FloatAmps (DC float current
+//   through the strap), BattVolts (raw, before
 //   the program's BATTV factor), Temperature, BattLevel (tenths), Firmware.
 // PM computes I, V and X samples from the last LP parameters and LW waveform: the DAC waveform
 // drives the test current (1 A per volt, 1048 DAC codes per volt), V is the current through the
@@ -36,6 +38,8 @@ public class Board
 	string[] mLP = new string[0];
 	ushort[] mWave = new ushort[0];
 	short[] mFrames = new short[0];
+	string mTriggerSetting = "0";
+	bool mTriggerLatched;
 
 	public static int Main(string[] args)
 	{
@@ -77,8 +81,16 @@ public class Board
 				for (int n = 0; n < bin.Length; n++)
 					bin[n] = (byte)port.ReadByte();
 			}
-			byte[] raw;
-			string reply = b.Answer(parts[0], parts.Length > 1 ? parts[1] : "", bin, out raw);
+			byte[] raw = null;
+			string reply;
+			try
+			{
+				reply = b.Answer(parts[0], parts.Length > 1 ? parts[1] : "", bin, out raw);
+			}
+			catch (Exception ex)
+			{
+				reply = "=129 " + ex.Message;
+			}
 			if (raw != null)
 				port.Write(raw, 0, raw.Length);
 			port.Write(reply + "\n");
@@ -127,7 +139,14 @@ public class Board
 				return "=128 " + Num("Temperature", 25).ToString("0.0", CultureInfo.InvariantCulture) + "," +
 					Num("BattVolts", 1.9).ToString("0.00", CultureInfo.InvariantCulture);
 			case "CC": return "=128 " + Get("Touch", "C") + "," + Get("Leadset", "2") + "," + Get("CTType", "0");
-			case "CT": return "=128 " + (args == "1" ? Get("Trigger", "0") : "0");
+			case "CT":
+				string trigger = Get("Trigger", "0");
+				if (trigger != mTriggerSetting && trigger == "1")
+					mTriggerLatched = true;
+				mTriggerSetting = trigger;
+				if (args != "1")
+					mTriggerLatched = false;
+				return "=128 " + (mTriggerLatched ? "1" : "0");
 			case "LB": case "ES": case "ET": case "SE": return "=128";
 			case "RP": return "=128 " + string.Join(", ", mLP);
 			case "LP":
@@ -169,8 +188,8 @@ public class Board
 		double sampleFreq = LP(21);
 		int count = LP(18);
 		string touch = Get("Touch", "C");
-		double z = touch == "C" || touch == "R" ? Num("CellImpedance", 0.0005) : touch == "S" ? Num("StrapResistance", 0.00005) : 0;
-		double dc = touch == "C" ? Num("CellVolts", 2.1) : touch == "R" ? -Num("CellVolts", 2.1) : touch == "O" ? 100 : 0;
+		double z = touch == "C" || touch == "R" ? Num("CellImpedance", 0.0005) : touch == "S" ? Num("StrapResistance", 0.0002) : 0;
+		double dc = touch == "C" ? Num("CellVolts", 2.1) : touch == "R" ? -Num("CellVolts", 2.1) : touch == "O" ? 100 : touch == "S" ? Num("FloatAmps", 0) * z : 0;
 		double ripple = Num("RippleAmps", 0) * Math.Sqrt(2), rippleHz = Num("RippleHz", 120);
 		double mean = 0;
 		foreach (ushort w in mWave)

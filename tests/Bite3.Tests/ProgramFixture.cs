@@ -3,6 +3,7 @@ using System.IO;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
+using System.Collections.Generic;
 using Bite3;
 using Xunit;
 
@@ -42,7 +43,7 @@ public class ProgramFixture : IDisposable
 	public static bool WaitFor(Func<bool> pobjCondition, int pintSeconds)
 	{
 		DateTime datEnd = DateTime.Now.AddSeconds(pintSeconds);
-		while (DateTime.Now < datEnd)
+		do
 		{
 			try
 			{
@@ -53,7 +54,7 @@ public class ProgramFixture : IDisposable
 			{
 			}
 			Thread.Sleep(100);
-		}
+		} while (DateTime.Now < datEnd);
 		return false;
 	}
 
@@ -81,4 +82,97 @@ public class ProgramFixture : IDisposable
 [CollectionDefinition("Program")]
 public class ProgramCollection : ICollectionFixture<ProgramFixture>
 {
+}
+
+/// <summary>Acts on the program's forms from a test, on the program's UI thread.</summary>
+public static class Screen
+{
+	/// <summary>Clicks a menu item of a form; a modal dialog it opens keeps running.</summary>
+	public static void Click(Form pobjForm, string pstrMenuItem)
+	{
+		MenuItem objItem = Field<MenuItem>(pobjForm, pstrMenuItem);
+		pobjForm.BeginInvoke(new MethodInvoker(delegate { objItem.PerformClick(); }));
+	}
+
+	public static T Field<T>(object pobjOwner, string pstrName)
+	{
+		return (T)pobjOwner.GetType().GetField(pstrName, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(pobjOwner);
+	}
+
+	public static string Text(Form pobjForm, string pstrControl)
+	{
+		return ProgramFixture.Ui(delegate { return Field<Control>(pobjForm, pstrControl).Text; });
+	}
+
+	/// <summary>Waits for the open form of type T.</summary>
+	public static T Find<T>(int pintSeconds) where T : Form
+	{
+		T objForm = null;
+		ProgramFixture.WaitFor(delegate
+		{
+			objForm = ProgramFixture.Ui(delegate
+			{
+				foreach (Form f in Application.OpenForms)
+					if (f is T && f.Visible)
+						return (T)f;
+				return null;
+			});
+			return objForm != null;
+		}, pintSeconds);
+		return objForm;
+	}
+
+	/// <summary>The red button's driver message (30000) to the program's message window.</summary>
+	public static void RedButton()
+	{
+		object objListener = utility.gobjMain.mclsMessageListener;
+		utility.gobjMain.BeginInvoke(new MethodInvoker(delegate
+		{
+			Microsoft.WindowsCE.Forms.Message objMsg = new Microsoft.WindowsCE.Forms.Message();
+			objMsg.Msg = 30000;
+			object[] arrArgs = new object[] { objMsg };
+			objListener.GetType().GetMethod("WndProc", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(objListener, arrArgs);
+		}));
+	}
+
+	public static bool WaitText(Form pobjForm, string pstrControl, string pstrText, int pintSeconds)
+	{
+		return ProgramFixture.WaitFor(delegate { return Text(pobjForm, pstrControl) == pstrText; }, pintSeconds);
+	}
+}
+
+public static class Dialogs
+{
+	/// <summary>Presses a key on a form, as the keypad does.</summary>
+	public static void Key(Form pobjForm, Keys pintKey)
+	{
+		pobjForm.BeginInvoke(new MethodInvoker(delegate
+		{
+			typeof(Control).GetMethod("OnKeyDown", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(pobjForm, new object[] { new KeyEventArgs(pintKey) });
+		}));
+	}
+
+	/// <summary>Answers the open message box with the button whose text starts with pstrButton;
+	/// returns its caption, or null when none opened.</summary>
+	public static string Answer(string pstrButton, int pintSeconds)
+	{
+		string strText = null;
+		ProgramFixture.WaitFor(delegate
+		{
+			strText = ProgramFixture.Ui(delegate
+			{
+				foreach (Form f in Application.OpenForms)
+					if (f.GetType().Name.Contains("MessageBox") && f.Visible)
+						foreach (Control c in f.Controls)
+							if (c is Button && c.Text.Replace("&", "").StartsWith(pstrButton))
+							{
+								f.BeginInvoke(new MethodInvoker(((Button)c).PerformClick));
+								return f.Text;
+							}
+				return null;
+			});
+			return strText != null;
+		}, pintSeconds);
+		return strText;
+	}
 }

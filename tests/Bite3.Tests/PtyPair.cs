@@ -41,6 +41,7 @@ public class BoardProcess : IDisposable
 	public PtyPair Pty;
 	public string Settings;
 	private Process mobjBoard;
+	private int mintChanges;
 
 	public BoardProcess(int pintPort, string pstrSettings)
 	{
@@ -50,7 +51,8 @@ public class BoardProcess : IDisposable
 		mobjBoard = Process.Start(new ProcessStartInfo("mono",
 			"\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Board.exe") + "\" \"" + Pty.Peer + "\" \"" + Settings + "\"")
 			{ UseShellExecute = false, RedirectStandardError = true });
-		mobjBoard.ErrorDataReceived += delegate { };
+		StreamWriter objLog = new StreamWriter(Settings + ".log") { AutoFlush = true };
+		mobjBoard.ErrorDataReceived += delegate(object s, DataReceivedEventArgs e) { lock (objLog) objLog.WriteLine(e.Data); };
 		mobjBoard.BeginErrorReadLine();
 		Thread.Sleep(700);
 	}
@@ -58,8 +60,11 @@ public class BoardProcess : IDisposable
 	/// <summary>Changes the model; the board reads the file again when it changes.</summary>
 	public void Set(string pstrSettings)
 	{
-		File.WriteAllText(Settings, pstrSettings);
-		File.SetLastWriteTimeUtc(Settings, DateTime.UtcNow.AddSeconds(1));
+		File.WriteAllText(Settings + ".new", pstrSettings);
+		File.SetLastWriteTimeUtc(Settings + ".new", DateTime.UtcNow.AddSeconds(mintChanges++ % 2 + 1));
+		File.Delete(Settings);
+		File.Move(Settings + ".new", Settings);
+		Thread.Sleep(100);
 	}
 
 	public void Dispose()
