@@ -53,7 +53,8 @@ public class MeasureTests
 		pobjProgram.Board.Set("Touch=L\n");
 		Screen.Click(utility.gobjMain, "mnuMeasureNewTest");
 		frmSelectString frmSelect = Screen.Find<frmSelectString>(20);
-		Assert.Equal(pstrString, Screen.Text(frmSelect, "dmnStrings"));
+		Dialogs.Pick(frmSelect, "dmnSites", pstrSite);
+		Dialogs.Pick(frmSelect, "dmnStrings", pstrString);
 		Screen.Click(frmSelect, "mnuSelect");
 		frmMeasurement frm = Screen.Find<frmMeasurement>(20);
 		clsStringTest objTest = frm.mclsStringTest;
@@ -112,15 +113,72 @@ public class MeasureTests
 	}
 
 	[Fact]
-	public void QuickTest_ShowsReadingFromBoard()
+	public void QuickTest_AutoTriggerShowsReadingFromBoard()
 	{
 		mobjProgram.Board.Set("Touch=L\n");
 		Screen.Click(utility.gobjMain, "mnuQuickTest");
 		frmMeasurement frm = Screen.Find<frmMeasurement>(20);
-		Assert.Equal("Done", Measure(frm, "Touch=C\nCellVolts=2.15\nCellImpedance=0.0005\n"));
+		Assert.True(Screen.WaitText(frm, "lblStatus", "Searching...", 20));
+		int intAuto = utility.gobjInfo.AutoTrigger;
+		utility.gobjInfo.AutoTrigger = 1;
+		mobjProgram.Board.Set("Touch=C\nCellVolts=2.15\nCellImpedance=0.0005\n");
+		string strStatus = WaitResult(frm);
+		utility.gobjInfo.AutoTrigger = intAuto;
+		Assert.Equal("Done", strStatus);
 		Assert.Equal("0.500", Screen.Text(frm, "lblValue2"));
 		Assert.Equal("2.150", Screen.Text(frm, "lblValue3"));
 		Screen.Click(frm, "mnuCancel");
 		Assert.True(ProgramFixture.WaitFor(delegate { return Screen.Find<frmMeasurement>(0) == null; }, 20));
+	}
+
+	[Fact]
+	public void AppendToTest_ContinuesSavedTest_WithTriggerLeadsetAndEditKeys()
+	{
+		string strFile = NewTest(mobjProgram, "Depot", "Bank2");
+		mobjProgram.Board.Set("Touch=L\nLeadset=1\n");
+		Screen.Click(utility.gobjMain, "mnuMeasureAppendTest");
+		frmSelectTest frmSelect = Screen.Find<frmSelectTest>(20);
+		Dialogs.Pick(frmSelect, "dmnSites", "Depot");
+		Dialogs.Pick(frmSelect, "dmnStrings", "Bank2");
+		Screen.Click(frmSelect, "mnuSelect");
+		frmMeasurement frm = Screen.Find<frmMeasurement>(20);
+		Assert.Equal(4, frm.mclsStringTest.mcolRecords.Count);
+
+		// Leads on nothing but themselves, or reversed: the program's messages, no reading.
+		Assert.True(Screen.WaitText(frm, "lblStatus", "Searching...", 20));
+		Screen.RedButton();
+		Assert.True(Screen.WaitText(frm, "lblStatus", "*** Confirm Strap ***", 20));
+		mobjProgram.Board.Set("Touch=R\nLeadset=1\n");
+		Assert.True(Screen.WaitText(frm, "lblStatus", "ERR: Reverse Polarity", 20));
+		Assert.Equal(4, frm.mclsStringTest.mcolRecords.Count);
+
+		// A fifth cell from the trigger leadset's button.
+		mobjProgram.Board.Set("Touch=L\nLeadset=1\n");
+		Assert.True(Screen.WaitText(frm, "lblStatus", "Searching...", 20));
+		mobjProgram.Board.Set("Touch=C\nLeadset=1\nCellImpedance=0.0007\nCellVolts=2.11\n");
+		Assert.True(Screen.WaitText(frm, "lblStatus", "Waiting for Trigger...", 20));
+		mobjProgram.Board.Set("Touch=C\nLeadset=1\nTrigger=1\nCellImpedance=0.0007\nCellVolts=2.11\n");
+		Assert.Equal("Done", WaitResult(frm));
+		Assert.Equal(5, frm.mclsStringTest.mcolRecords.Count);
+		Assert.Equal("4", ((stDataRecord)frm.mclsStringTest.mcolRecords[4]).Number);
+
+		// Up to cell 3, Right to edit it, measure it again, Left back to append.
+		mobjProgram.Board.Set("Touch=L\nLeadset=2\n");
+		Assert.True(Screen.WaitText(frm, "lblStatus", "Searching...", 20));
+		Dialogs.Key(frm, Keys.Up);
+		Dialogs.Key(frm, Keys.Up);
+		Dialogs.Key(frm, Keys.Right);
+		Assert.True(Screen.Field<bool>(frm, "mbEdit"));
+		Assert.Equal("Done", Measure(frm, "Touch=C\nCellImpedance=0.0010\nCellVolts=2.13\n"));
+		Dialogs.Key(frm, Keys.Left);
+		Assert.False(Screen.Field<bool>(frm, "mbEdit"));
+		Assert.Equal(5, frm.mclsStringTest.mcolRecords.Count);
+
+		Screen.Click(frm, "mnuSave");
+		Assert.True(ProgramFixture.WaitFor(delegate { return Screen.Find<frmMeasurement>(0) == null; }, 20));
+		clsStringTest objSaved = ProgramFixture.Ui(delegate { return new clsStringTest(strFile); });
+		Assert.Equal(5, objSaved.mcolRecords.Count);
+		Assert.InRange(((stDataRecord)objSaved.mcolRecords[3]).Impedance, 0.98f, 1.02f);
+		Assert.InRange(((stDataRecord)objSaved.mcolRecords[4]).Impedance, 0.686f, 0.714f);
 	}
 }

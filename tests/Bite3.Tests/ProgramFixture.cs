@@ -143,13 +143,27 @@ public static class Screen
 
 public static class Dialogs
 {
-	/// <summary>Presses a key on a form, as the keypad does.</summary>
-	public static void Key(Form pobjForm, Keys pintKey)
+	/// <summary>Presses and releases a key on a form or one of its controls, as the keypad does.</summary>
+	public static void Key(Control pobjControl, Keys pintKey)
 	{
-		pobjForm.BeginInvoke(new MethodInvoker(delegate
+		ProgramFixture.Ui(delegate
 		{
-			typeof(Control).GetMethod("OnKeyDown", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(pobjForm, new object[] { new KeyEventArgs(pintKey) });
-		}));
+			typeof(Control).GetMethod("OnKeyDown", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(pobjControl, new object[] { new KeyEventArgs(pintKey) });
+			typeof(Control).GetMethod("OnKeyUp", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(pobjControl, new object[] { new KeyEventArgs(pintKey) });
+			return 0;
+		});
+	}
+
+	/// <summary>Steps a site/string/test picker (Down to its first item, then Up through the
+	/// list) until it shows pstrText.</summary>
+	public static void Pick(Form pobjForm, string pstrPicker, string pstrText)
+	{
+		Control objPicker = Screen.Field<Control>(pobjForm, pstrPicker);
+		for (int i = 0; i < 20; i++)
+			Key(objPicker, Keys.Down);
+		for (int i = 0; i < 20 && Screen.Text(pobjForm, pstrPicker) != pstrText; i++)
+			Key(objPicker, Keys.Up);
+		Assert.Equal(pstrText, Screen.Text(pobjForm, pstrPicker));
 	}
 
 	/// <summary>Answers the open message box with the button whose text starts with pstrButton;
