@@ -73,3 +73,49 @@ public class BoardProcess : IDisposable
 		Pty.Dispose();
 	}
 }
+
+/// <summary>Collects what arrives at the far end of the PC link's pty (the printer's side).</summary>
+public class PortReader : IDisposable
+{
+	public System.Collections.Generic.List<byte> Bytes = new System.Collections.Generic.List<byte>();
+	private System.IO.Ports.SerialPort mobjPort;
+	private Thread mobjThread;
+	private volatile bool mblnRun = true;
+
+	public PortReader(string pstrPath)
+	{
+		mobjPort = new System.IO.Ports.SerialPort(pstrPath);
+		mobjPort.ReadTimeout = 200;
+		mobjPort.Open();
+		mobjThread = new Thread(delegate()
+		{
+			byte[] arrBuffer = new byte[4096];
+			while (mblnRun)
+			{
+				try
+				{
+					int n = mobjPort.Read(arrBuffer, 0, arrBuffer.Length);
+					lock (Bytes)
+						for (int i = 0; i < n; i++)
+							Bytes.Add(arrBuffer[i]);
+				}
+				catch (TimeoutException)
+				{
+				}
+			}
+		});
+		mobjThread.Start();
+	}
+
+	public int Count
+	{
+		get { lock (Bytes) return Bytes.Count; }
+	}
+
+	public void Dispose()
+	{
+		mblnRun = false;
+		mobjThread.Join();
+		mobjPort.Close();
+	}
+}

@@ -432,7 +432,7 @@ namespace Bite3
         /// </summary>
         private void frmMeasurement_Load(object sender, System.EventArgs e)
         {
-            this.mnuMain.Text = utility.GetGlobalString("Measure") + " | " + utility.GetGlobalString("New Test");
+            if (this.mnuMain.Text == "Measure | New Test") this.mnuMain.Text = utility.GetGlobalString("Measure") + " | " + utility.GetGlobalString("New Test");
 
             mnuDiscard.Text = utility.GetGlobalString("Discard Measurement");
             mnuComments.Text = utility.GetGlobalString("Comments");
