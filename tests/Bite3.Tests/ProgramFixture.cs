@@ -38,6 +38,8 @@ public class ProgramFixture : IDisposable
 		mobjThread.IsBackground = true;
 		mobjThread.Start();
 		Assert.True(WaitFor(delegate { return utility.gobjMain != null && utility.gobjMain.IsHandleCreated && Ui(delegate { return utility.gobjMain.Visible; }); }, 60));
+		// No idle power-off of the test host while the tests pause between steps.
+		utility.gobjInfo.SuspendSeconds = 0;
 	}
 
 	public static bool WaitFor(Func<bool> pobjCondition, int pintSeconds)

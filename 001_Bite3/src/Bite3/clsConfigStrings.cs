@@ -261,12 +261,13 @@ namespace Bite3
         }
 
         /// <summary>
-        /// Forces the next AllTests access to rescan disk; HasData on cached strings is not
-        /// recomputed.
+        /// Forces the next AllTests access to rescan disk, and recomputes HasData on cached strings.
         /// </summary>
         public void RefreshAllTests()
         {
             mcolTests = null;
+            foreach (clsString s in AllStrings(false))
+                s.HasData = StringHasData(s.Site, s.Name);
         }
 
         /// <summary>
