@@ -51,10 +51,20 @@ public class BoardProcess : IDisposable
 		mobjBoard = Process.Start(new ProcessStartInfo("mono",
 			"\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Board.exe") + "\" \"" + Pty.Peer + "\" \"" + Settings + "\"")
 			{ UseShellExecute = false, RedirectStandardError = true });
-		StreamWriter objLog = new StreamWriter(Settings + ".log") { AutoFlush = true };
+		StreamWriter objLog = new StreamWriter(new FileStream(Settings + ".log", FileMode.Create, FileAccess.Write, FileShare.ReadWrite)) { AutoFlush = true };
 		mobjBoard.ErrorDataReceived += delegate(object s, DataReceivedEventArgs e) { lock (objLog) objLog.WriteLine(e.Data); };
 		mobjBoard.BeginErrorReadLine();
 		Thread.Sleep(700);
+	}
+
+	/// <summary>How many times the board has been sent this command.</summary>
+	public int Count(string pstrCmd)
+	{
+		int n = 0;
+		foreach (string l in File.ReadAllLines(Settings + ".log"))
+			if (l.StartsWith("board: " + pstrCmd + " "))
+				n++;
+		return n;
 	}
 
 	/// <summary>Changes the model; the board reads the file again when it changes.</summary>
