@@ -181,3 +181,88 @@ public class SystemTests
 		Assert.False(File.Exists(Location("test.log")) || File.Exists(Location("testall.log")) || File.Exists(Location("~bite3.event.log")));
 	}
 }
+
+[Collection("Program")]
+public class SystemTests2
+{
+	private ProgramFixture mobjProgram;
+
+	public SystemTests2(ProgramFixture pobjProgram)
+	{
+		mobjProgram = pobjProgram;
+	}
+
+	[Fact]
+	public void RunTest_WritesBandPassWaveformsToTest2()
+	{
+		string strFile = Path.Combine(utility.gobjInfo.Location, "test2.txt");
+		if (File.Exists(strFile))
+			File.Delete(strFile);
+		Screen.Click(utility.gobjMain, "menuItem5");
+		Assert.Equal("BITE 3", Dialogs.Answer("OK", 30));
+		string[] arrLines = File.ReadAllLines(strFile);
+		Assert.True(arrLines.Length > 100);
+		Assert.Equal(2, arrLines[10].Split(',').Length);
+	}
+
+	[Fact]
+	public void BootLoad_RestartsControllerLinkInBootMode()
+	{
+		int intRS = mobjProgram.Board.Count("RS");
+		Screen.Click(utility.gobjMain, "mnuSystemInitBoot");
+		Assert.True(ProgramFixture.WaitFor(delegate { return mobjProgram.Board.Count("RS") > intRS; }, 30));
+		Assert.True(ProgramFixture.WaitFor(delegate { return ProgramFixture.Ui(delegate { return utility.gobjSystem.InternalCommsOK && utility.gobjSystem.Toshiba.IsOK; }); }, 30));
+	}
+
+	[Fact]
+	public void LocalizationChina_HidesAndRestoresTheBrand()
+	{
+		Screen.Click(utility.gobjMain, "mnuLocalChina");
+		Assert.True(ProgramFixture.WaitFor(delegate { return utility.gobjInfo.Vendor == "*"; }, 20));
+		Assert.False(ProgramFixture.Ui(delegate { return Screen.Field<Control>(utility.gobjMain, "lblDalleno").Visible; }));
+		Assert.Contains("<CultureSetting>True", File.ReadAllText(Path.Combine(utility.gobjInfo.Location, "instr.xml")), StringComparison.OrdinalIgnoreCase);
+		Screen.Click(utility.gobjMain, "mnuLocalChina");
+		Assert.True(ProgramFixture.WaitFor(delegate { return utility.gobjInfo.Vendor == "Dalleno"; }, 20));
+		Assert.True(ProgramFixture.Ui(delegate { return Screen.Field<Control>(utility.gobjMain, "lblDalleno").Visible; }));
+	}
+
+	[Fact]
+	public void ContinuousTest_MeasuresAgainWhileLeadsStayOn()
+	{
+		Screen.Click(utility.gobjMain, "mnuContinuous");
+		Assert.True(ProgramFixture.WaitFor(delegate { return utility.gobjSystem.mbContinuous; }, 20));
+		mobjProgram.Board.Set("Touch=L\n");
+		Screen.Click(utility.gobjMain, "mnuQuickTest");
+		frmMeasurement frm = Screen.Find<frmMeasurement>(20);
+		Assert.True(Screen.WaitText(frm, "lblStatus", "Searching...", 20));
+		utility.gobjInfo.AutoTrigger = 1;
+		mobjProgram.Board.Set("Touch=C\n");
+		Assert.True(Screen.WaitText(frm, "lblStatus", "Done", 60));
+		int intPM = mobjProgram.Board.Count("PM");
+		bool blnAgain = ProgramFixture.WaitFor(delegate { return mobjProgram.Board.Count("PM") > intPM; }, 30);
+		utility.gobjInfo.AutoTrigger = 0;
+		Screen.Click(utility.gobjMain, "mnuContinuous");
+		Assert.True(blnAgain);
+		Screen.Click(frm, "mnuCancel");
+		Assert.True(ProgramFixture.WaitFor(delegate { return Screen.Find<frmMeasurement>(0) == null && !utility.gobjSystem.mbContinuous; }, 30));
+	}
+
+	[Fact]
+	public void Watchdog_ExpiresStatusOverlay_PollsBattery()
+	{
+		ProgramFixture.Ui(delegate { utility.gobjMain.DisplayStatus("Hello", true); return 0; });
+		Panel objInfo = Screen.Field<Panel>(utility.gobjMain, "pnlInfo");
+		Assert.True(ProgramFixture.Ui(delegate { return objInfo.Visible; }));
+		typeof(frmMain).GetField("mdatStatusDisplay", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(utility.gobjMain, DateTime.Now.AddSeconds(-16));
+		mobjProgram.Board.Set("Touch=L\nBattLevel=7\n");
+		typeof(clsSystem).GetField("mdatBatteryTimer", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(utility.gobjSystem, DateTime.Now.AddSeconds(-utility.gobjSystem.mintBattCheckFreq));
+		// A watchdog tick, on a pool thread as the timer runs it.
+		System.Threading.Tasks.Task.Run(delegate { utility.gobjSystem.OnTimerWatchdog(null); }).Wait(30000);
+		Assert.False(ProgramFixture.Ui(delegate { return objInfo.Visible; }));
+		Assert.Equal(70, utility.gobjInfo.BatteryRemainingPerc);
+		Assert.Equal(420, utility.gobjSystem.mintBattCheckFreq);
+		mobjProgram.Board.Set("Touch=L\nBattLevel=10\n");
+		System.Threading.Tasks.Task.Run(delegate { utility.gobjSystem.Toshiba.CheckBatteryStatus(); }).Wait(30000);
+		Assert.Equal(100, utility.gobjInfo.BatteryRemainingPerc);
+	}
+}
