@@ -43,9 +43,11 @@ public class BoardProcess : IDisposable
 	private Process mobjBoard;
 	private int mintChanges;
 
-	public BoardProcess(int pintPort, string pstrSettings)
+	public BoardProcess(int pintPort, string pstrSettings) : this(AppDomain.CurrentDomain.BaseDirectory, pintPort, pstrSettings) { }
+
+	public BoardProcess(string pstrFolder, int pintPort, string pstrSettings)
 	{
-		Pty = new PtyPair(pintPort);
+		Pty = new PtyPair(pstrFolder, pintPort);
 		Settings = Path.Combine(Pty.Folder, "board" + pintPort + ".txt");
 		File.WriteAllText(Settings, pstrSettings);
 		mobjBoard = Process.Start(new ProcessStartInfo("mono",
