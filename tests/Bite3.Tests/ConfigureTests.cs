@@ -80,6 +80,7 @@ public class ConfigureTests
 		SetText(frm, "txtBaseline", "0.55");
 		Screen.Click(frm, "mnuClose");
 		Assert.True(ProgramFixture.WaitFor(delegate { return File.ReadAllText(strN1).Contains("0.55"); }, 20));
+		Dialogs.Pick(frmSelect, "dmnSites", "North");
 		Dialogs.Pick(frmSelect, "dmnStrings", "N1");
 		Screen.Click(frmSelect, "mnuModify");
 		frm = Screen.Find<frmConfigureString>(20);
@@ -97,6 +98,7 @@ public class ConfigureTests
 			utility.gobjConfigStrings.RefreshAllTests();
 			return 0;
 		});
+		Dialogs.Pick(frmSelect, "dmnSites", "North");
 		Dialogs.Pick(frmSelect, "dmnStrings", "N1");
 		Screen.Click(frmSelect, "mnuDelete");
 		Assert.Equal("BITE 3", Dialogs.Answer("OK", 20));

@@ -87,4 +87,24 @@ public class PowerTests
 		Assert.False(File.Exists(Path.Combine(mstrDir, "calib.xml")));
 		Assert.False(Directory.Exists(Path.Combine(mstrDir, "Data", "Site")));
 	}
+
+	[Fact]
+	public void FirmwareRestart_AndShutdown_FromThePC_EndTheProgram()
+	{
+		string strFirmware = Path.Combine(mstrDir, "firmware");
+		Directory.CreateDirectory(strFirmware);
+		File.Delete(Path.Combine(strFirmware, "updatetoshiba"));
+		string strOut;
+		Assert.Equal(0, Run("wait", delegate
+		{
+			using (ProActiv pc = new ProActiv(Path.Combine(mstrDir, "COM1.peer")))
+				Assert.Equal(0, ProActiv.Error(pc.Send("UPDATEFIRMWARE_RESTART", "1")));
+		}, out strOut));
+		Assert.True(File.Exists(Path.Combine(strFirmware, "updatetoshiba")));
+		Assert.Equal(0, Run("wait", delegate
+		{
+			using (ProActiv pc = new ProActiv(Path.Combine(mstrDir, "COM1.peer")))
+				Assert.Equal(0, ProActiv.Error(pc.Send("SHUTDOWN", "")));
+		}, out strOut));
+	}
 }

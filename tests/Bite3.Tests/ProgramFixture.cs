@@ -21,7 +21,7 @@ public class ProgramFixture : IDisposable
 	public ProgramFixture()
 	{
 		string strDir = AppDomain.CurrentDomain.BaseDirectory;
-		foreach (string strName in new string[] { "Data", "Config" })
+		foreach (string strName in new string[] { "Data", "Config", "Backup", "Updates", "firmware", "pc" })
 			if (Directory.Exists(Path.Combine(strDir, strName)))
 				Directory.Delete(Path.Combine(strDir, strName), true);
 		foreach (string strFile in Directory.GetFiles(strDir, "*.xml"))
@@ -161,9 +161,9 @@ public static class Dialogs
 	public static void Pick(Form pobjForm, string pstrPicker, string pstrText)
 	{
 		Control objPicker = Screen.Field<Control>(pobjForm, pstrPicker);
-		for (int i = 0; i < 20; i++)
+		for (int i = 0; i < 100; i++)
 			Key(objPicker, Keys.Down);
-		for (int i = 0; i < 20 && Screen.Text(pobjForm, pstrPicker) != pstrText; i++)
+		for (int i = 0; i < 100 && Screen.Text(pobjForm, pstrPicker) != pstrText; i++)
 			Key(objPicker, Keys.Up);
 		Assert.Equal(pstrText, Screen.Text(pobjForm, pstrPicker));
 	}

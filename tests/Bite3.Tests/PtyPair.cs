@@ -42,6 +42,7 @@ public class BoardProcess : IDisposable
 	public string Settings;
 	private Process mobjBoard;
 	private int mintChanges;
+	private string mstrBase;
 
 	public BoardProcess(int pintPort, string pstrSettings) : this(AppDomain.CurrentDomain.BaseDirectory, pintPort, pstrSettings) { }
 
@@ -49,11 +50,12 @@ public class BoardProcess : IDisposable
 	{
 		Pty = new PtyPair(pstrFolder, pintPort);
 		Settings = Path.Combine(Pty.Folder, "board" + pintPort + ".txt");
+		mstrBase = pstrSettings;
 		File.WriteAllText(Settings, pstrSettings);
 		mobjBoard = Process.Start(new ProcessStartInfo("mono",
 			"\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Board.exe") + "\" \"" + Pty.Peer + "\" \"" + Settings + "\"")
 			{ UseShellExecute = false, RedirectStandardError = true });
-		StreamWriter objLog = new StreamWriter(new FileStream(Settings + ".log", FileMode.Create, FileAccess.Write, FileShare.ReadWrite)) { AutoFlush = true };
+		StreamWriter objLog = new StreamWriter(new FileStream(Settings + ".out", FileMode.Create, FileAccess.Write, FileShare.ReadWrite)) { AutoFlush = true };
 		mobjBoard.ErrorDataReceived += delegate(object s, DataReceivedEventArgs e) { lock (objLog) objLog.WriteLine(e.Data); };
 		mobjBoard.BeginErrorReadLine();
 		Thread.Sleep(700);
@@ -63,16 +65,17 @@ public class BoardProcess : IDisposable
 	public int Count(string pstrCmd)
 	{
 		int n = 0;
-		foreach (string l in File.ReadAllLines(Settings + ".log"))
+		foreach (string l in File.ReadAllLines(Settings + ".out"))
 			if (l.StartsWith("board: " + pstrCmd + " "))
 				n++;
 		return n;
 	}
 
-	/// <summary>Changes the model; the board reads the file again when it changes.</summary>
+	/// <summary>Changes the model from the starting one; the board reads the file again when it
+	/// changes.</summary>
 	public void Set(string pstrSettings)
 	{
-		File.WriteAllText(Settings + ".new", pstrSettings);
+		File.WriteAllText(Settings + ".new", mstrBase + pstrSettings);
 		File.SetLastWriteTimeUtc(Settings + ".new", DateTime.UtcNow.AddSeconds(mintChanges++ % 2 + 1));
 		File.Delete(Settings);
 		File.Move(Settings + ".new", Settings);

@@ -121,10 +121,161 @@ namespace Bite3
             }
         }
 
+        /// <summary>
+        /// Updates are skipped entirely while a donotinit file exists. A donotupdate file blocks
+        /// automatic updates but not forced ones or those asked for by an updatetoshiba or
+        /// updatexilinx file.
+        /// </summary>
         public void UpdateFirmware(bool pblnForcedToshiba, bool pblnForcedXilinx)
         {
+            bool blnRefreshInfo = false;
+            try
+            {
+                bool blnUpdateToshiba = false;
+                bool blnUpdateXilinx = false;
+                if (System.IO.File.Exists(utility.gobjInfo.Location + "\\firmware\\donotinit"))
+                    return;
 
-        }
+                // Prevents the device being bricked
+                if (pblnForcedToshiba || System.IO.File.Exists(utility.gobjInfo.Location + "\\firmware\\updatetoshiba"))
+                    blnUpdateToshiba = true;
+                if (pblnForcedXilinx || System.IO.File.Exists(utility.gobjInfo.Location + "\\firmware\\updatexilinx"))
+                    blnUpdateXilinx = true;
+                if (System.IO.File.Exists(utility.gobjInfo.Location + "\\firmware\\donotupdate") && !blnUpdateToshiba && !blnUpdateXilinx)
+                    return;
+
+                // Check the existing firmware version
+                if (FWVersion == "N/A" || FWVersion == "")
+                {
+                }
+                else
+                {
+                    // Firmware version check
+                    Version objFWVersion = new Version("0.0.0.0");
+                    Version objMinVersion = new Version("0.0.0.0");
+                    try
+                    {
+                        objMinVersion = new Version(utility.gobjInfo.FWVersionMinimum);
+                        objFWVersion = new Version(FWVersion);
+                    }
+                    catch
+                    {
+                    }
+
+                    if (objFWVersion.CompareTo(objMinVersion) < 0)
+                        blnUpdateToshiba = true;    // Toshiba firmware out of date
+                }
+                // An FPGA version that is empty or N/A marks the Xilinx part for update and makes
+                // the finally block re-initialise communications.
+                if (FPGAVersion == "N/A" || FPGAVersion == "")
+                {   // No FPGA firmware found
+                    blnRefreshInfo = true;
+                    blnUpdateXilinx = true;
+                }
+
+
+                // Return if there is no updating to be done
+                if (!blnUpdateXilinx && !blnUpdateToshiba)
+                    return;
+
+                // Read the firmware.ini file
+                string strToshibaVer = "";
+                string strToshibaFirmware = "";
+                string strXilinxVer = "";
+                string strXilinxFirmware = "";
+                System.IO.FileInfo fiFile = new System.IO.FileInfo(utility.gobjInfo.Location + "\\firmware\\firmware.ini");
+                if (fiFile.Exists)
+                {
+                    System.IO.StreamReader objReader = fiFile.OpenText();
+                    string strLine = null;
+                    // A key found on a later line overwrites an earlier one. Each value is the
+                    // text after the first '=' in its line.
+                    while ((strLine = objReader.ReadLine()) != null)
+                    {
+                        try
+                        {
+                            if (strLine.IndexOf("FirmwareVersion=", 0) >= 0)
+                                strToshibaVer = strLine.Substring(strLine.IndexOf("=", 0) + 1);
+                            if (strLine.IndexOf("FirmwareFile=", 0) >= 0)
+                                strToshibaFirmware = strLine.Substring(strLine.IndexOf("=", 0) + 1);
+                            if (strLine.IndexOf("FPGAVersion=", 0) >= 0)
+                                strXilinxVer = strLine.Substring(strLine.IndexOf("=", 0) + 1);
+                            if (strLine.IndexOf("FPGAFile=", 0) >= 0)
+                                strXilinxFirmware = strLine.Substring(strLine.IndexOf("=", 0) + 1);
+                        }
+                        catch
+                        {
+                        }
+                    }
+                    objReader.Close();
+                }
+                else
+                {
+                    utility.LogEvent("Update required but no files.");
+                    utility.gobjInfo.AddStatusMessage(80, "Update required but no files.");
+                    return;
+                }
+                if (blnUpdateToshiba)
+                {
+                    if (mobjParent == null)
+                        utility.LogEvent("Toshiba update required but parent object.");
+                    else if (strToshibaFirmware != "" && System.IO.File.Exists(utility.gobjInfo.Location + "\\firmware\\" + strToshibaFirmware))
+                    {   // Do Toshiba Update
+                        // Setting this makes the finally block run InitializeInternalComms(true),
+                        // which may set the fatal state, after the non-fatal call made below.
+                        blnRefreshInfo = true;
+                        if (utility.gfrmSplash != null)
+                            utility.gfrmSplash.ShowInfo("Updating internal controller...");
+                        else
+                            utility.UpdateStatus("Updating internal controller...", true);
+                        if (pblnForcedToshiba)
+                            utility.LogEvent("Updating Toshiba: forced");
+                        else if (System.IO.File.Exists(utility.gobjInfo.Location + "\\firmware\\updatetoshiba"))
+                            utility.LogEvent("Updating Toshiba: update file present");
+                        else if (FWVersion == "N/A" || FWVersion == "")
+                            utility.LogEvent("Updating Toshiba: no firmware");
+                        else
+                            utility.LogEvent("Updating Toshiba: existing version=" + FWVersion + ", minimum version=" + utility.gobjInfo.FWVersionMinimum);
+                        if (!mobjParent.UpdateToshiba(utility.gobjInfo.Location + "\\firmware\\" + strToshibaFirmware, false))
+                            utility.LogEvent("Updating Toshiba: failed");
+                        else
+                        {
+                            utility.LogEvent("Updating Toshiba: succeeded");
+                            // The updatetoshiba request file is deleted only after a successful
+                            // update, so a failed update is retried at the next start.
+                            if (System.IO.File.Exists(utility.gobjInfo.Location + "\\firmware\\updatetoshiba"))
+                                System.IO.File.Delete(utility.gobjInfo.Location + "\\firmware\\updatetoshiba");
+                        }
+                        utility.UpdateStatus("", false);
+                        InitializeInternalComms(false);
+                    }
+                    else
+                    {   // No Toshiba Firmware File
+                        utility.LogEvent("Toshiba update required but no file.");
+                        utility.gobjInfo.AddStatusMessage(80, "Internal controller update required but no file.");
+                    }
+                }
+
+                if (blnUpdateXilinx)
+                {
+                    // The BITE3 does not have an FPGA as such but 
+                    // this function is left in in for future expansion
+                } //If blnUpdateXilinx
+            }
+
+            catch (Exception eX)
+            {
+                utility.LogError("clsInternalController.UpdateFirmware", eX.Message);
+            }
+
+            finally
+            {
+                // This runs even after an exception, so the version information is read again
+                // whenever an update was attempted or the FPGA version was missing.
+                if (blnRefreshInfo)
+                    InitializeInternalComms(true);
+            }
+        }//UpdateFirmware
 
         public void SetPowerMode(int pintLevel)
         {

@@ -5,18 +5,23 @@ using System.Windows.Forms;
 namespace Bite3
 {
 	/// <summary>
-	/// Start-up screen shown while frmMain initializes; update_ProgressBar moves its progress bar
-	/// one step (firmware update blocks).
+	/// Start-up screen shown while frmMain initializes; ShowInfo shows what start-up is doing and
+	/// update_ProgressBar moves its progress bar one step (firmware update blocks).
 	/// </summary>
 	public class frmSplash : System.Windows.Forms.Form
 	{
 		private System.Windows.Forms.Label lblTitle;
 		private CustomCtrls.DallenoProgressBar pbProgress;
+		private System.Windows.Forms.Label lblInfo;
 
 		public frmSplash()
 		{
 			this.lblTitle = new System.Windows.Forms.Label();
 			this.pbProgress = new CustomCtrls.DallenoProgressBar();
+			this.lblInfo = new System.Windows.Forms.Label();
+			this.lblInfo.Location = new System.Drawing.Point(0, 180);
+			this.lblInfo.Size = new System.Drawing.Size(320, 20);
+			this.lblInfo.TextAlign = System.Drawing.ContentAlignment.TopCenter;
 			this.lblTitle.Font = new System.Drawing.Font("Tahoma", 14F, System.Drawing.FontStyle.Bold);
 			this.lblTitle.Location = new System.Drawing.Point(0, 80);
 			this.lblTitle.Size = new System.Drawing.Size(320, 30);
@@ -31,7 +36,14 @@ namespace Bite3
 			this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.None;
 			this.Controls.Add(this.lblTitle);
 			this.Controls.Add(this.pbProgress);
+			this.Controls.Add(this.lblInfo);
 			this.Text = "BITE3";
+		}
+
+		public void ShowInfo(string pstrInfo)
+		{
+			lblInfo.Text = pstrInfo;
+			lblInfo.Refresh();
 		}
 
 		public void update_ProgressBar()
