@@ -140,12 +140,13 @@ namespace Dalleno.CE.Control
 				try
 				{
 					SerialPort objPort = mobjPort;
-					if (objPort == null || objPort.BytesToRead == 0)
+					int intAvailable = (objPort == null) ? 0 : objPort.BytesToRead;
+					if (intAvailable == 0)
 					{
 						Thread.Sleep(5);
 						continue;
 					}
-					int intCount = objPort.Read(arrBuffer, 0, Math.Min(arrBuffer.Length, objPort.BytesToRead));
+					int intCount = objPort.Read(arrBuffer, 0, Math.Min(arrBuffer.Length, intAvailable));
 					char[] arrChars = new char[objDecoder.GetCharCount(arrBuffer, 0, intCount)];
 					objDecoder.GetChars(arrBuffer, 0, intCount, arrChars, 0);
 					string strData = new string(arrChars);

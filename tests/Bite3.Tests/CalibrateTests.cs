@@ -99,11 +99,7 @@ public class CalibrateTests
 		mobjProgram.Board.Set("Touch=L\n");
 		Screen.Click(utility.gobjMain, "mnuQuickTest");
 		frmMeasurement frmMeasure = Screen.Find<frmMeasurement>(20);
-		Assert.True(Screen.WaitText(frmMeasure, "lblStatus", "Searching...", 20));
-		mobjProgram.Board.Set("Touch=C\nCellImpedance=0.0005\n");
-		Assert.True(Screen.WaitText(frmMeasure, "lblStatus", "Waiting for Trigger...", 20));
-		Screen.RedButton();
-		Assert.True(Screen.WaitText(frmMeasure, "lblStatus", "Done", 60));
+		Assert.Equal("Done", MeasureTests.Measure(mobjProgram.Board, frmMeasure, "Touch=C\nCellImpedance=0.0005\n"));
 		Assert.Equal("0.550", Screen.Text(frmMeasure, "lblValue2"));
 		Screen.Click(frmMeasure, "mnuCancel");
 		Assert.True(ProgramFixture.WaitFor(delegate { return Screen.Find<frmMeasurement>(0) == null; }, 20));

@@ -15,18 +15,18 @@ public class MeasureTests
 	}
 
 	/// <summary>Lifts the leads, puts them on what pstrModel describes and presses the red
-	/// button; returns the status the screen ends with.</summary>
-	private string Measure(Form pobjForm, string pstrModel)
+	/// button; returns the status the screen (frmMeasurement or frmSpectrum) ends with.</summary>
+	public static string Measure(BoardProcess pobjBoard, Form pobjForm, string pstrModel)
 	{
-		mobjProgram.Board.Set("Touch=L\n");
+		pobjBoard.Set("Touch=L\n");
 		Assert.True(Screen.WaitText(pobjForm, "lblStatus", "Searching...", 20), Screen.Text(pobjForm, "lblStatus"));
-		mobjProgram.Board.Set(pstrModel);
+		pobjBoard.Set(pstrModel);
 		Assert.True(Screen.WaitText(pobjForm, "lblStatus", "Waiting for Trigger...", 20), Screen.Text(pobjForm, "lblStatus"));
 		Screen.RedButton();
 		return WaitResult(pobjForm);
 	}
 
-	private static string WaitResult(Form pobjForm)
+	public static string WaitResult(Form pobjForm)
 	{
 		ProgramFixture.WaitFor(delegate
 		{
@@ -45,30 +45,36 @@ public class MeasureTests
 		return objString;
 	}
 
-	/// <summary>Measure > New Test on a three-cell string, Save and Close; returns the saved file.</summary>
-	public static string NewTest(ProgramFixture pobjProgram, string pstrSite, string pstrString)
+	/// <summary>A new string, then Measure > New Test > Select and Continue on it.</summary>
+	public static frmMeasurement OpenNewTest(BoardProcess pobjBoard, string pstrSite, string pstrString)
 	{
-		MeasureTests t = new MeasureTests(pobjProgram);
 		AddString(pstrSite, pstrString);
-		pobjProgram.Board.Set("Touch=L\n");
+		pobjBoard.Set("Touch=L\n");
 		Screen.Click(utility.gobjMain, "mnuMeasureNewTest");
 		frmSelectString frmSelect = Screen.Find<frmSelectString>(20);
 		Dialogs.Pick(frmSelect, "dmnSites", pstrSite);
 		Dialogs.Pick(frmSelect, "dmnStrings", pstrString);
 		Screen.Click(frmSelect, "mnuSelect");
-		frmMeasurement frm = Screen.Find<frmMeasurement>(20);
+		return Screen.Find<frmMeasurement>(20);
+	}
+
+	/// <summary>Measure > New Test on a three-cell string, Save and Close; returns the saved file.</summary>
+	public static string NewTest(ProgramFixture pobjProgram, string pstrSite, string pstrString)
+	{
+		BoardProcess board = pobjProgram.Board;
+		frmMeasurement frm = OpenNewTest(board, pstrSite, pstrString);
 		clsStringTest objTest = frm.mclsStringTest;
 
 		// Current mode first, on the strap: ripple and float current.
-		Assert.Equal("Done", t.Measure(frm, "Touch=S\nStrapResistance=0.0002\nFloatAmps=10\nRippleAmps=0.5\nRippleHz=120\n"));
+		Assert.Equal("Done", Measure(board, frm, "Touch=S\nStrapResistance=0.0002\nFloatAmps=10\nRippleAmps=0.5\nRippleHz=120\n"));
 		Assert.InRange(objTest.RippleCurrent, 0.49f, 0.51f);
 		Assert.InRange(objTest.FloatCurrent, 9.8f, 10.2f);
 		// Then the program switches itself to impedance.
 		Assert.True(ProgramFixture.WaitFor(delegate { return Screen.Field<bool>(frm, "mbMeasure"); }, 20));
-		Assert.Equal("Done", t.Measure(frm, "Touch=C\nCellImpedance=0.0004\nCellVolts=2.10\n"));
-		Assert.Equal("Done", t.Measure(frm, "Touch=S\nStrapResistance=0.0002\n"));
-		Assert.Equal("Done", t.Measure(frm, "Touch=C\nCellImpedance=0.0006\nCellVolts=2.12\n"));
-		Assert.Equal("Done", t.Measure(frm, "Touch=C\nCellImpedance=0.0008\nCellVolts=2.14\n"));
+		Assert.Equal("Done", Measure(board, frm, "Touch=C\nCellImpedance=0.0004\nCellVolts=2.10\n"));
+		Assert.Equal("Done", Measure(board, frm, "Touch=S\nStrapResistance=0.0002\n"));
+		Assert.Equal("Done", Measure(board, frm, "Touch=C\nCellImpedance=0.0006\nCellVolts=2.12\n"));
+		Assert.Equal("Done", Measure(board, frm, "Touch=C\nCellImpedance=0.0008\nCellVolts=2.14\n"));
 		Assert.Equal(4, objTest.mcolRecords.Count);
 
 		// Comments, typed in frmComments.
@@ -79,7 +85,7 @@ public class MeasureTests
 		Assert.True(ProgramFixture.WaitFor(delegate { return objTest.Comments == "west row"; }, 20));
 
 		// A fourth cell, discarded again.
-		Assert.Equal("Done", t.Measure(frm, "Touch=C\nCellImpedance=0.0009\nCellVolts=2.0\n"));
+		Assert.Equal("Done", Measure(board, frm, "Touch=C\nCellImpedance=0.0009\nCellVolts=2.0\n"));
 		Assert.Equal(5, objTest.mcolRecords.Count);
 		Screen.Click(frm, "mnuDiscard");
 		Assert.Equal("BITE 3", Dialogs.Answer("Yes", 20));
@@ -169,7 +175,7 @@ public class MeasureTests
 		Dialogs.Key(frm, Keys.Up);
 		Dialogs.Key(frm, Keys.Right);
 		Assert.True(Screen.Field<bool>(frm, "mbEdit"));
-		Assert.Equal("Done", Measure(frm, "Touch=C\nCellImpedance=0.0010\nCellVolts=2.13\n"));
+		Assert.Equal("Done", Measure(mobjProgram.Board, frm, "Touch=C\nCellImpedance=0.0010\nCellVolts=2.13\n"));
 		Dialogs.Key(frm, Keys.Left);
 		Assert.False(Screen.Field<bool>(frm, "mbEdit"));
 		Assert.Equal(5, frm.mclsStringTest.mcolRecords.Count);

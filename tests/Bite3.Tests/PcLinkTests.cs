@@ -16,11 +16,6 @@ public class PcLinkTests
 		mobjProgram = pobjProgram;
 	}
 
-	private static string Location(string pstrFile)
-	{
-		return Path.Combine(utility.gobjInfo.Location, pstrFile);
-	}
-
 	[Fact]
 	public void FileCommands_AndWhoIs_AgainstTheProgram()
 	{
@@ -39,13 +34,13 @@ public class PcLinkTests
 			new Random(3).NextBytes(arrFile);
 			Assert.Equal(0, ProActiv.Error(pc.ReceiveFile(arrFile, "[APPPATH]\\pc\\in.bin")));
 			Assert.Equal(arrFile, pc.SendFile("[APPPATH]\\pc\\in.bin"));
-			XmlElement list = pc.Send("GETFILELIST", "<PATH>" + Location("pc") + "</PATH>");
+			XmlElement list = pc.Send("GETFILELIST", "<PATH>" + Screen.Location("pc") + "</PATH>");
 			Assert.Equal("in.bin", list["DATA"]["FILE"].GetAttribute("DISPLAY"));
-			Assert.Equal(0, ProActiv.Error(pc.Send("MKDIR", "<DIRNAME>" + Location("pc2") + "</DIRNAME>")));
+			Assert.Equal(0, ProActiv.Error(pc.Send("MKDIR", "<DIRNAME>" + Screen.Location("pc2") + "</DIRNAME>")));
 			Assert.Equal(0, ProActiv.Error(pc.Send("RENAMEFILE", "<FROMNAME>[APPPATH]\\pc\\in.bin</FROMNAME><TONAME>[APPPATH]\\pc2\\in.bin</TONAME>")));
 			Assert.Equal(0, ProActiv.Error(pc.Send("DELETEFILE", "<FILENAME>[APPPATH]\\pc2\\in.bin</FILENAME>")));
-			Assert.Equal(0, ProActiv.Error(pc.Send("DELETEDIR", "<DIRNAME>" + Location("pc2") + "</DIRNAME>")));
-			Assert.False(Directory.Exists(Location("pc2")));
+			Assert.Equal(0, ProActiv.Error(pc.Send("DELETEDIR", "<DIRNAME>" + Screen.Location("pc2") + "</DIRNAME>")));
+			Assert.False(Directory.Exists(Screen.Location("pc2")));
 			Assert.Equal(3, ProActiv.Error(pc.Send("EXECUTEFILE", "<FILENAME>[APPPATH]\\Bite3.exe</FILENAME>")));
 		}
 	}
@@ -67,7 +62,7 @@ public class PcLinkTests
 			Assert.Equal(0, ProActiv.Error(pc.Send("INSTRUMENTCONFIG_SET", doc.OuterXml)));
 		}
 		Assert.True(ProgramFixture.WaitFor(delegate { return Screen.Text(utility.gobjMain, "lblHeader1") == "FromPC " + utility.gobjInfo.Product; }, 20));
-		Assert.Contains("FromPC", File.ReadAllText(Location("instr.xml")));
+		Assert.Contains("FromPC", File.ReadAllText(Screen.Location("instr.xml")));
 		ProgramFixture.Ui(delegate { utility.gobjInfo.FriendlyName = ""; utility.gobjInfo.Save(); utility.gobjMain.UpdateWelcomeScreen(); return 0; });
 	}
 
@@ -146,7 +141,7 @@ public class PcLinkTests
 			Assert.Equal(0, ProActiv.Error(pc.Send("UPDATE", "")));
 			Assert.Equal(0, ProActiv.Error(pc.ReceiveFile(new byte[] { 1, 2, 3 }, "[APPPATH]\\Updates\\new.bin")));
 			Assert.Equal(0, ProActiv.Error(pc.Send("UPDATECOMPLETE", "")));
-			Assert.True(File.Exists(Location(Path.Combine("Updates", "complete"))));
+			Assert.True(File.Exists(Screen.Location(Path.Combine("Updates", "complete"))));
 			Assert.Equal(1, ProActiv.Error(pc.Send("FWMIN", "not a version")));
 			Assert.Equal(0, ProActiv.Error(pc.Send("FWMIN", "1.0.0.0")));
 			Assert.Equal("1.0.0.0", utility.gobjInfo.FWVersionMinimum);
@@ -167,15 +162,15 @@ public class PcLinkTests
 			Assert.Equal(0, ProActiv.Error(pc.ReceiveFile(System.Text.Encoding.ASCII.GetBytes("FirmwareVersion=2.0.0.0\r\nFirmwareFile=bite3.hex\r\n"), "[APPPATH]\\firmware\\firmware.ini")));
 			Assert.Equal(0, ProActiv.Error(pc.ReceiveFile(System.Text.Encoding.ASCII.GetBytes(":00000001FF\r\n"), "[APPPATH]\\firmware\\bite3.hex")));
 			Assert.Equal(0, ProActiv.Error(pc.Send("UPDATEFIRMWARE_CONTROL", "4")));
-			Assert.True(File.Exists(Location(Path.Combine("firmware", "donotupdate"))));
+			Assert.True(File.Exists(Screen.Location(Path.Combine("firmware", "donotupdate"))));
 			Assert.Equal(0, ProActiv.Error(pc.Send("UPDATEFIRMWARE_CONTROL", "0")));
-			Assert.False(File.Exists(Location(Path.Combine("firmware", "donotupdate"))));
+			Assert.False(File.Exists(Screen.Location(Path.Combine("firmware", "donotupdate"))));
 			// The board's 1.2.3.4 is below the new minimum: the version check asks for the update.
 			Assert.Equal(0, ProActiv.Error(pc.Send("FWMIN", "2.0.0.0")));
 			int intRS = mobjProgram.Board.Count("RS");
 			Assert.Equal(0, ProActiv.Error(pc.Send("UPDATEFIRMWARE_NOW", "0")));
 		}
-		Assert.True(ProgramFixture.WaitFor(delegate { return File.ReadAllText(Location("~bite3.event.log")).Contains("Updating Toshiba: succeeded"); }, 60));
+		Assert.True(ProgramFixture.WaitFor(delegate { return File.ReadAllText(Screen.Location("~bite3.event.log")).Contains("Updating Toshiba: succeeded"); }, 60));
 		// The link to the board comes back afterwards.
 		Assert.True(ProgramFixture.WaitFor(delegate { return mobjProgram.Board.Count("RS") > 0 && utility.gobjSystem.InternalCommsOK && utility.gobjSystem.Toshiba.FWVersion == "1.2.3.4"; }, 60));
 		ProgramFixture.Ui(delegate { utility.gobjInfo.FWVersionMinimum = "1.0.0.0"; utility.gobjInfo.Save(); utility.gobjSystem.ResetToshiba(); return 0; });

@@ -30,13 +30,7 @@ public class ProgramFixture : IDisposable
 			File.Delete(strFile);
 		Board = new BoardProcess(2, "Firmware=1.2.3.4\nTouch=C\nLeadset=2\nCTType=0\nBattVolts=1.90\nTemperature=25.0\nBattLevel=10\n");
 		PC = new PtyPair(1);
-		mobjThread = new Thread(delegate()
-		{
-			typeof(frmMain).GetMethod("Main", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
-		});
-		mobjThread.SetApartmentState(ApartmentState.STA);
-		mobjThread.IsBackground = true;
-		mobjThread.Start();
+		mobjThread = Driver.Start();
 		Assert.True(WaitFor(delegate { return utility.gobjMain != null && utility.gobjMain.IsHandleCreated && Ui(delegate { return utility.gobjMain.Visible; }); }, 60));
 		// No idle power-off of the test host while the tests pause between steps.
 		utility.gobjInfo.SuspendSeconds = 0;
@@ -63,7 +57,7 @@ public class ProgramFixture : IDisposable
 	/// <summary>Runs on the program's UI thread.</summary>
 	public static T Ui<T>(Func<T> pobjAction)
 	{
-		return (T)utility.gobjMain.Invoke(pobjAction);
+		return Driver.Ui(pobjAction);
 	}
 
 	public void Dispose()
@@ -137,6 +131,12 @@ public static class Screen
 		}));
 	}
 
+	/// <summary>A file in the program's folder (clsInfo.Location).</summary>
+	public static string Location(string pstrFile)
+	{
+		return Path.Combine(utility.gobjInfo.Location, pstrFile);
+	}
+
 	public static bool WaitText(Form pobjForm, string pstrControl, string pstrText, int pintSeconds)
 	{
 		return ProgramFixture.WaitFor(delegate { return Text(pobjForm, pstrControl) == pstrText; }, pintSeconds);
@@ -168,27 +168,9 @@ public static class Dialogs
 		Assert.Equal(pstrText, Screen.Text(pobjForm, pstrPicker));
 	}
 
-	/// <summary>Answers the open message box with the button whose text starts with pstrButton;
-	/// returns its caption, or null when none opened.</summary>
+	/// <summary>Answers the open message box (Driver.Answer): its caption, or null.</summary>
 	public static string Answer(string pstrButton, int pintSeconds)
 	{
-		string strText = null;
-		ProgramFixture.WaitFor(delegate
-		{
-			strText = ProgramFixture.Ui(delegate
-			{
-				foreach (Form f in Application.OpenForms)
-					if (f.GetType().Name.Contains("MessageBox") && f.Visible)
-						foreach (Control c in f.Controls)
-							if (c is Button && c.Text.Replace("&", "").StartsWith(pstrButton))
-							{
-								f.BeginInvoke(new MethodInvoker(((Button)c).PerformClick));
-								return f.Text;
-							}
-				return null;
-			});
-			return strText != null;
-		}, pintSeconds);
-		return strText;
+		return Driver.Answer(pstrButton, pintSeconds);
 	}
 }

@@ -25,21 +25,10 @@ public class ResumeTests
 	[Fact]
 	public void Resume_LeftoverTmpTestReopensAsContinueWithTest()
 	{
-		MeasureTests.AddString("Mill", "Cells");
-		mobjProgram.Board.Set("Touch=L\n");
-		Screen.Click(utility.gobjMain, "mnuMeasureNewTest");
-		frmSelectString frmSelect = Screen.Find<frmSelectString>(20);
-		Dialogs.Pick(frmSelect, "dmnSites", "Mill");
-		Dialogs.Pick(frmSelect, "dmnStrings", "Cells");
-		Screen.Click(frmSelect, "mnuSelect");
-		frmMeasurement frm = Screen.Find<frmMeasurement>(20);
+		frmMeasurement frm = MeasureTests.OpenNewTest(mobjProgram.Board, "Mill", "Cells");
 		Screen.Click(frm, "mnuMeasure");
 		Assert.True(ProgramFixture.WaitFor(delegate { return Screen.Field<bool>(frm, "mbMeasure"); }, 20));
-		Assert.True(Screen.WaitText(frm, "lblStatus", "Searching...", 20));
-		mobjProgram.Board.Set("Touch=C\nCellImpedance=0.0005\nCellVolts=2.2\n");
-		Assert.True(Screen.WaitText(frm, "lblStatus", "Waiting for Trigger...", 20));
-		Screen.RedButton();
-		Assert.True(Screen.WaitText(frm, "lblStatus", "Done", 60));
+		Assert.Equal("Done", MeasureTests.Measure(mobjProgram.Board, frm, "Touch=C\nCellImpedance=0.0005\nCellVolts=2.2\n"));
 
 		// The program stops with the test still in Data\tmp.
 		string strTmp = Path.Combine(utility.gobjInfo.Location, "Data", "tmp");

@@ -25,16 +25,6 @@ public class SpectrumTests
 		return intPeak;
 	}
 
-	private void Measure(frmSpectrum pobjForm, string pstrModel)
-	{
-		mobjProgram.Board.Set("Touch=L\n");
-		Assert.True(Screen.WaitText(pobjForm, "lblStatus", "Searching...", 20), Screen.Text(pobjForm, "lblStatus"));
-		mobjProgram.Board.Set(pstrModel);
-		Assert.True(Screen.WaitText(pobjForm, "lblStatus", "Waiting for Trigger...", 20), Screen.Text(pobjForm, "lblStatus"));
-		Screen.RedButton();
-		Assert.True(Screen.WaitText(pobjForm, "lblStatus", "Done", 60), Screen.Text(pobjForm, "lblStatus"));
-	}
-
 	[Fact]
 	public void SpectrumAnalyzer_ShowsRipplePeak_OnStrapAndCT_TogglesBandwidth_Prints()
 	{
@@ -44,12 +34,12 @@ public class SpectrumTests
 		double dblMax;
 
 		// Strap: the V channel.
-		Measure(frm, "Touch=S\nStrapResistance=0.0002\nRippleAmps=1\nRippleHz=120\n");
+		Assert.Equal("Done", MeasureTests.Measure(mobjProgram.Board, frm, "Touch=S\nStrapResistance=0.0002\nRippleAmps=1\nRippleHz=120\n"));
 		Assert.Equal(1200, Screen.Field<float[]>(frm, "mDataIn").Length);
 		Assert.Equal(120, Peak(frm, out dblMax));
 
 		// CT: the X channel, in RMS amps.
-		Measure(frm, "Touch=S\nCTType=1\nStrapResistance=0.0002\nRippleAmps=2\nRippleHz=180\n");
+		Assert.Equal("Done", MeasureTests.Measure(mobjProgram.Board, frm, "Touch=S\nCTType=1\nStrapResistance=0.0002\nRippleAmps=2\nRippleHz=180\n"));
 		Assert.Equal(180, Peak(frm, out dblMax));
 		Assert.InRange(dblMax, 1.9, 2.1);
 

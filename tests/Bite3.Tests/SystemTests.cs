@@ -16,11 +16,6 @@ public class SystemTests
 		mobjProgram = pobjProgram;
 	}
 
-	private static string Location(string pstrFile)
-	{
-		return Path.Combine(utility.gobjInfo.Location, pstrFile);
-	}
-
 	private static void TypeKeys(Control pobjControl, string pstrDigits)
 	{
 		foreach (char c in pstrDigits)
@@ -120,7 +115,7 @@ public class SystemTests
 		Screen.Click(utility.gobjMain, "mnuSystemLogDebug");
 		using (ProActiv pc = new ProActiv(mobjProgram.PC.Peer))
 			Assert.Equal(0, ProActiv.Error(pc.Send("WHOIS", "")));
-		Assert.Contains("Handling XML request", File.ReadAllText(Location("~Dalleno.CE.Control.event.log")));
+		Assert.Contains("Handling XML request", File.ReadAllText(Screen.Location("~Dalleno.CE.Control.event.log")));
 		Screen.Click(utility.gobjMain, "mnuSystemLogDebug");
 
 		// PassThrough Mode: the PC side talks to the board directly.
@@ -150,20 +145,16 @@ public class SystemTests
 		mobjProgram.Board.Set("Touch=L\n");
 		Screen.Click(utility.gobjMain, "mnuQuickTest");
 		frmMeasurement frm = Screen.Find<frmMeasurement>(20);
-		Assert.True(Screen.WaitText(frm, "lblStatus", "Searching...", 20));
-		mobjProgram.Board.Set("Touch=C\n");
-		Assert.True(Screen.WaitText(frm, "lblStatus", "Waiting for Trigger...", 20));
-		Screen.RedButton();
-		Assert.True(Screen.WaitText(frm, "lblStatus", "Done", 60));
+		Assert.Equal("Done", MeasureTests.Measure(mobjProgram.Board, frm, "Touch=C\n"));
 		Screen.Click(frm, "mnuCancel");
 		Assert.True(ProgramFixture.WaitFor(delegate { return Screen.Find<frmMeasurement>(0) == null; }, 20));
 		foreach (string strItem in new string[] { "mnuLogVT", "mnuLogTest", "mnuLogData", "mnuLogTestAll" })
 			Screen.Click(utility.gobjMain, strItem);
 		Assert.True(ProgramFixture.WaitFor(delegate { return !utility.gobjSystem.mbLogVT && !utility.gobjSystem.mbLogTestAll; }, 20));
-		Assert.Contains("V=6.27 T=25", File.ReadAllText(Location("~bite3.event.log")));
-		Assert.True(File.Exists(Location("test.log")));
-		Assert.True(File.Exists(Location("data.log")));
-		Assert.True(File.Exists(Location("testall.log")));
+		Assert.Contains("V=6.27 T=25", File.ReadAllText(Screen.Location("~bite3.event.log")));
+		Assert.True(File.Exists(Screen.Location("test.log")));
+		Assert.True(File.Exists(Screen.Location("data.log")));
+		Assert.True(File.Exists(Screen.Location("testall.log")));
 
 		// View shows each log, then sends them all out of COM1.
 		using (PortReader pc = new PortReader(mobjProgram.PC.Peer))
@@ -178,7 +169,7 @@ public class SystemTests
 		Screen.Click(utility.gobjMain, "mnuSystemLogDelete");
 		Assert.NotNull(Dialogs.Answer("Yes", 20));
 		Assert.NotNull(Dialogs.Answer("OK", 20));
-		Assert.False(File.Exists(Location("test.log")) || File.Exists(Location("testall.log")) || File.Exists(Location("~bite3.event.log")));
+		Assert.False(File.Exists(Screen.Location("test.log")) || File.Exists(Screen.Location("testall.log")) || File.Exists(Screen.Location("~bite3.event.log")));
 	}
 }
 

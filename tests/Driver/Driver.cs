@@ -13,15 +13,25 @@ using Bite3;
 
 public static class Driver
 {
-	static T Ui<T>(Func<T> f) { return (T)utility.gobjMain.Invoke(f); }
+	/// <summary>Runs on the program's UI thread.</summary>
+	public static T Ui<T>(Func<T> f) { return (T)utility.gobjMain.Invoke(f); }
 
-	public static int Main(string[] args)
+	/// <summary>Starts the program as Main does, on its own UI thread, and waits (up to 60 s)
+	/// for its main window's handle.</summary>
+	public static Thread Start()
 	{
 		Thread t = new Thread(delegate() { typeof(frmMain).GetMethod("Main", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null); });
 		t.SetApartmentState(ApartmentState.STA);
+		t.IsBackground = true;
 		t.Start();
-		while (utility.gobjMain == null || !utility.gobjMain.IsHandleCreated)
+		for (int i = 0; i < 600 && (utility.gobjMain == null || !utility.gobjMain.IsHandleCreated); i++)
 			Thread.Sleep(100);
+		return t;
+	}
+
+	public static int Main(string[] args)
+	{
+		Thread t = Start();
 		Thread.Sleep(1000);
 		Console.WriteLine("started");
 		if (args[0] == "menu")
@@ -29,7 +39,8 @@ public static class Driver
 			MenuItem item = (MenuItem)typeof(frmMain).GetField(args[1], BindingFlags.Instance | BindingFlags.NonPublic).GetValue(utility.gobjMain);
 			utility.gobjMain.BeginInvoke(new MethodInvoker(item.PerformClick));
 			for (int i = 2; i < args.Length; i++)
-				Answer(args[i]);
+				if (Answer(args[i], 30) != null)
+					Console.WriteLine("answered " + args[i]);
 		}
 		else if (args[0] == "message")
 		{
@@ -46,16 +57,17 @@ public static class Driver
 		return t.Join(120000) ? 0 : 3;
 	}
 
-	/// <summary>Presses the button of the next message box whose text starts with pstrButton.</summary>
-	static void Answer(string pstrButton)
+	/// <summary>Presses the button of the open message box whose text starts with pstrButton;
+	/// returns the box's caption, or null when none opened within pintSeconds.</summary>
+	public static string Answer(string pstrButton, int pintSeconds)
 	{
-		for (int i = 0; i < 300; i++)
+		DateTime datEnd = DateTime.Now.AddSeconds(pintSeconds);
+		do
 		{
-			Thread.Sleep(100);
-			bool done = false;
+			string strCaption = null;
 			try
 			{
-				done = Ui(delegate
+				strCaption = Ui(delegate
 				{
 					foreach (Form f in Application.OpenForms)
 						if (f.GetType().Name.Contains("MessageBox") && f.Visible)
@@ -63,20 +75,21 @@ public static class Driver
 								if (c is Button && c.Text.Replace("&", "").StartsWith(pstrButton))
 								{
 									f.BeginInvoke(new MethodInvoker(((Button)c).PerformClick));
-									return true;
+									return f.Text;
 								}
-					return false;
+					return null;
 				});
 			}
 			catch
 			{
 			}
-			if (done)
+			if (strCaption != null)
 			{
-				Console.WriteLine("answered " + pstrButton);
 				Thread.Sleep(500);
-				return;
+				return strCaption;
 			}
-		}
+			Thread.Sleep(100);
+		} while (DateTime.Now < datEnd);
+		return null;
 	}
 }
