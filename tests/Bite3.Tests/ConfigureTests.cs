@@ -22,6 +22,10 @@ public class ConfigureTests
 	[Fact]
 	public void Instrument_SavesToInstrXmlAndReadsBackAtStart()
 	{
+		string strUserLog = Path.Combine(utility.gobjInfo.Location, "~bite3.user.log");
+		string strErrorLog = Path.Combine(utility.gobjInfo.Location, "~bite3.error.log");
+		int intUser = File.Exists(strUserLog) ? File.ReadAllText(strUserLog).Length : 0;
+		int intError = File.Exists(strErrorLog) ? File.ReadAllText(strErrorLog).Length : 0;
 		Screen.Click(utility.gobjMain, "mnuConfigureInstrument");
 		frmConfigureInstrument frm = Screen.Find<frmConfigureInstrument>(20);
 		SetText(frm, "txtFriendlyName", "Unit7");
@@ -39,8 +43,9 @@ public class ConfigureTests
 		Assert.Equal(0, objRead.Frequency);
 		Assert.Equal(1, objRead.CTMode);
 		Assert.Equal(0, objRead.AutoTrigger);
-		// The clock went to SetLocalTime, which the stand-in answers with success.
-		Assert.DoesNotContain("SetDateTime", File.ReadAllText(Path.Combine(utility.gobjInfo.Location, "~bite3.error.log")));
+		// The save handler ran to its end, the clock included: its user-log line, no error.
+		Assert.Contains("Changing instrument configuration", File.ReadAllText(strUserLog).Substring(intUser));
+		Assert.DoesNotContain("frmConfigureInstrument", File.Exists(strErrorLog) ? File.ReadAllText(strErrorLog).Substring(intError) : "");
 
 		ProgramFixture.Ui(delegate { utility.gobjInfo.Frequency = 1; utility.gobjInfo.CTMode = 0; utility.gobjInfo.Save(); return 0; });
 	}

@@ -138,6 +138,7 @@ public class PcLinkTests
 		{
 			Assert.Equal(0, ProActiv.Error(pc.Send("STATUS", "Hello from the PC")));
 			Assert.True(Screen.WaitText(utility.gobjMain, "lblStatus", "Hello from the PC", 20));
+			Assert.NotEqual(Screen.Field<System.Windows.Forms.Control>(utility.gobjMain, "pnlInfo").BackColor, Screen.Field<System.Windows.Forms.Control>(utility.gobjMain, "lblStatus").ForeColor);
 			Assert.Equal(0, ProActiv.Error(pc.Send("UPDATE", "")));
 			Assert.Equal(0, ProActiv.Error(pc.ReceiveFile(new byte[] { 1, 2, 3 }, "[APPPATH]\\Updates\\new.bin")));
 			Assert.Equal(0, ProActiv.Error(pc.Send("UPDATECOMPLETE", "")));
@@ -157,6 +158,7 @@ public class PcLinkTests
 	[Fact]
 	public void UpdateFirmware_ControlNow_ThroughVersionCheckAndFlashWriter()
 	{
+		int intRS;
 		using (ProActiv pc = new ProActiv(mobjProgram.PC.Peer))
 		{
 			Assert.Equal(0, ProActiv.Error(pc.ReceiveFile(System.Text.Encoding.ASCII.GetBytes("FirmwareVersion=2.0.0.0\r\nFirmwareFile=bite3.hex\r\n"), "[APPPATH]\\firmware\\firmware.ini")));
@@ -167,12 +169,12 @@ public class PcLinkTests
 			Assert.False(File.Exists(Screen.Location(Path.Combine("firmware", "donotupdate"))));
 			// The board's 1.2.3.4 is below the new minimum: the version check asks for the update.
 			Assert.Equal(0, ProActiv.Error(pc.Send("FWMIN", "2.0.0.0")));
-			int intRS = mobjProgram.Board.Count("RS");
+			intRS = mobjProgram.Board.Count("RS");
 			Assert.Equal(0, ProActiv.Error(pc.Send("UPDATEFIRMWARE_NOW", "0")));
 		}
 		Assert.True(ProgramFixture.WaitFor(delegate { return File.ReadAllText(Screen.Location("~bite3.event.log")).Contains("Updating Toshiba: succeeded"); }, 60));
-		// The link to the board comes back afterwards.
-		Assert.True(ProgramFixture.WaitFor(delegate { return mobjProgram.Board.Count("RS") > 0 && utility.gobjSystem.InternalCommsOK && utility.gobjSystem.Toshiba.FWVersion == "1.2.3.4"; }, 60));
+		// The link to the board comes back afterwards: the version is asked again.
+		Assert.True(ProgramFixture.WaitFor(delegate { return mobjProgram.Board.Count("RS") > intRS && utility.gobjSystem.InternalCommsOK && utility.gobjSystem.Toshiba.FWVersion == "1.2.3.4"; }, 60));
 		ProgramFixture.Ui(delegate { utility.gobjInfo.FWVersionMinimum = "1.0.0.0"; utility.gobjInfo.Save(); utility.gobjSystem.ResetToshiba(); return 0; });
 		Assert.True(utility.gobjSystem.Toshiba.IsOK);
 	}

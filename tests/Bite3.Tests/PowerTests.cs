@@ -3,8 +3,8 @@ using System.Diagnostics;
 using System.IO;
 using Xunit;
 
-/// <summary>The jobs that end the program's process, each run on its own copy (tests/Driver) with
-/// its own ptys and board stand-in.</summary>
+/// <summary>The jobs that end the program's process (or would, on a fault), each run on its own
+/// copy (tests/Driver) with its own ptys and board stand-in.</summary>
 [Collection("Program")]
 public class PowerTests
 {
@@ -86,6 +86,16 @@ public class PowerTests
 		Assert.Contains("answered OK", strOut);
 		Assert.False(File.Exists(Path.Combine(mstrDir, "calib.xml")));
 		Assert.False(Directory.Exists(Path.Combine(mstrDir, "Data", "Site")));
+	}
+
+	[Fact]
+	public void NestedDialogs_ClosedAndCollected_ProgramKeepsRunning()
+	{
+		string strOut;
+		Directory.CreateDirectory(Path.Combine(mstrDir, "Config"));
+		File.WriteAllText(Path.Combine(mstrDir, "Config", "string_1.xml"), "<BITE3.STRING><SITE>Plant</SITE><NAME>Row1</NAME><GUID></GUID><BASELINE>0.5</BASELINE><WARNPERC>15</WARNPERC><FAILPERC>30</FAILPERC><CHANGEPERC>20</CHANGEPERC><DEVPERC>5</DEVPERC></BITE3.STRING>");
+		Assert.Equal(0, Run("dialogs frmMain.mnuConfigureStrings frmSelectString.mnuNew frmConfigureString.mnuCancel frmSelectString.mnuModify frmConfigureString.mnuCancel frmSelectString.mnuCancel frmMain.mnuMeasureNewTest frmSelectString.mnuSelect frmMeasurement.mnuComments frmComments.mnuCancel frmMeasurement.mnuSave", null, out strOut));
+		Assert.Contains("collected", strOut);
 	}
 
 	[Fact]

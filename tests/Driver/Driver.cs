@@ -4,6 +4,7 @@
 //   Driver message <id>                                   a driver's window message to MessageListener
 //   Driver idle <SuspendSeconds index>                      set the idle power-off time, wait
 //   Driver wait                                             only wait
+//   Driver dialogs <form.menu field>...                     click each in turn, collect, exit 0
 // Exit code 3 when the program is still running after 120 s.
 using System;
 using System.Reflection;
@@ -53,6 +54,32 @@ public static class Driver
 		{
 			int index = Convert.ToInt32(args[1]);
 			Ui(delegate { utility.gobjInfo.SuspendSeconds = index; return 0; });
+		}
+		else if (args[0] == "dialogs")
+		{
+			// Each form is waited for (30 s), given the X focus as a user's tap would (so a dialog
+			// it opens takes it as its owner), then its menu item clicked; with the dialogs closed,
+			// the garbage collector and the finalizers run. A finalizer that throws ends the process.
+			for (int i = 1; i < args.Length; i++)
+			{
+				string[] astrStep = args[i].Split('.');
+				Form objForm = null;
+				for (int j = 0; j < 300 && objForm == null; j++, Thread.Sleep(100))
+					objForm = Ui(delegate { foreach (Form f in Application.OpenForms) if (f.GetType().Name == astrStep[0] && f.Visible) return f; return null; });
+				MenuItem item = (MenuItem)objForm.GetType().GetField(astrStep[1], BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(objForm);
+				IntPtr h = Ui(delegate { return objForm.Handle; });
+				System.Diagnostics.Process.Start("xdotool", "windowfocus " + h.ToInt64()).WaitForExit();
+				Thread.Sleep(500);
+				objForm.BeginInvoke(new MethodInvoker(item.PerformClick));
+				Thread.Sleep(1000);
+			}
+			for (int j = 0; j < 300 && Ui(delegate { return Application.OpenForms.Count > 1 || !utility.gobjMain.Visible; }); j++)
+				Thread.Sleep(100);
+			GC.Collect();
+			GC.WaitForPendingFinalizers();
+			Thread.Sleep(3000);
+			Console.WriteLine("collected");
+			Environment.Exit(0);
 		}
 		return t.Join(120000) ? 0 : 3;
 	}

@@ -139,6 +139,7 @@ namespace Bite3
 		/// Field order must match the native SYSTEMTIME layout of eight 16-bit values; it is passed
 		/// by reference as a class.
 		/// </summary>
+		[StructLayout(LayoutKind.Sequential)]
 		public class _SYSTEMTIME
 		{
 			public UInt16 wYear;

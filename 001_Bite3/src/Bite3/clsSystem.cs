@@ -479,7 +479,8 @@ namespace Bite3
                 for (byte z = 0; z < 5; z++)
 				{
 					intReturn = CEAPI.WriteHex20FileToROM(z);
-                    utility.gfrmSplash?.update_ProgressBar();
+                    if (utility.gfrmSplash != null)
+                        utility.gfrmSplash.update_ProgressBar();
 					// A return of 101 decrements z so the loop increment repeats the same block.
 					// Any other non-zero code stops the loop with an error message.
 					if (intReturn == 101)

@@ -489,7 +489,7 @@ namespace Bite3
 			// 
 			this.lblStatus.BackColor = System.Drawing.Color.Transparent;
 			this.lblStatus.Font = new System.Drawing.Font("Verdana", 14.25F, System.Drawing.FontStyle.Regular);
-			this.lblStatus.ForeColor = System.Drawing.Color.Black;
+			this.lblStatus.ForeColor = System.Drawing.Color.White;
 			this.lblStatus.Location = new System.Drawing.Point(18, 73);
 			this.lblStatus.Name = "lblStatus";
 			this.lblStatus.Size = new System.Drawing.Size(284, 46);

@@ -2623,6 +2623,7 @@ namespace Bite3
                     objComments.mnuMain.Text = utility.MenuTitle("Test", "Comments");
                     objComments.mclsStringTest = this.mclsStringTest;
                     objComments.ShowDialog();
+                    objComments.Dispose();
                     objComments = null;
                 }
                 else if (this.mbRequestCurrent)

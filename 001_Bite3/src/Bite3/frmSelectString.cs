@@ -233,6 +233,7 @@ namespace Bite3
             // and clsStringTest receives null.
             objMeasure.mclsStringTest = new clsStringTest(GetString(mctrlSites.GetText(), mctrlStrings.GetText()));
             objMeasure.ShowDialog();
+            objMeasure.Dispose();
             objMeasure = null;
 
             // Refreshes the tests so data recorded during the measurement is seen afterwards.
@@ -386,6 +387,7 @@ namespace Bite3
             	// if an exception escapes.
             	this.Hide();
             	objForm.ShowDialog();
+                objForm.Dispose();
                 objForm = null;
                 // Lists are reloaded whatever the dialog returned, unlike Modify.
                 LoadSites();
@@ -418,6 +420,7 @@ namespace Bite3
                     LoadSites();
                     LoadStrings();
                 }
+                objForm.Dispose();
                 objForm = null;
             }
             finally

@@ -240,6 +240,7 @@ namespace Bite3
 						{
 							MessageBox.Show(utility.GetGlobalString("Failed to load test."), utility.gobjInfo.Product, MessageBoxButtons.OK, MessageBoxIcon.Asterisk, MessageBoxDefaultButton.Button1);
 						}
+						objAnalyze.Dispose();
 						objAnalyze = null;
 					}
 					this.lblHeader.Text = strLastHeader;
@@ -275,6 +276,7 @@ namespace Bite3
 					{
 						MessageBox.Show(utility.GetGlobalString("Failed to load test."), utility.gobjInfo.Product, MessageBoxButtons.OK, MessageBoxIcon.Asterisk, MessageBoxDefaultButton.Button1);
 					}
+					objFrmMeasurement.Dispose();
 					objFrmMeasurement = null;
 					this.lblMessage.Text = "";
 					clsTest.SetLEDstate(LED.Off);

@@ -84,7 +84,7 @@ namespace Bite3
 			// 
 			this.lblTempValue.Font = new System.Drawing.Font("Verdana", 18F, FontStyle.Bold);
 			this.lblTempValue.Location = new System.Drawing.Point(136, 152);
-			this.lblTempValue.Size = new System.Drawing.Size(88, 28);
+			this.lblTempValue.Size = new System.Drawing.Size(88, 29);
 			this.lblTempValue.TextAlign = ContentAlignment.MiddleLeft;
 			this.lblTempValue.Visible = false;
 			// 
@@ -107,7 +107,7 @@ namespace Bite3
 			// 
 			this.lblBattValue.Font = new System.Drawing.Font("Verdana", 18F, FontStyle.Bold);
 			this.lblBattValue.Location = new System.Drawing.Point(136, 40);
-			this.lblBattValue.Size = new System.Drawing.Size(88, 28);
+			this.lblBattValue.Size = new System.Drawing.Size(88, 29);
 			this.lblBattValue.TextAlign = ContentAlignment.MiddleLeft;
 			// 
 			// lblBattUnits
