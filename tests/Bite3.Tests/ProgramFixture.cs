@@ -86,8 +86,7 @@ public static class Screen
 	/// <summary>Clicks a menu item of a form; a modal dialog it opens keeps running.</summary>
 	public static void Click(Form pobjForm, string pstrMenuItem)
 	{
-		MenuItem objItem = Field<MenuItem>(pobjForm, pstrMenuItem);
-		pobjForm.BeginInvoke(new MethodInvoker(delegate { objItem.PerformClick(); }));
+		Driver.Click(pobjForm, pstrMenuItem);
 	}
 
 	public static T Field<T>(object pobjOwner, string pstrName)
@@ -103,19 +102,7 @@ public static class Screen
 	/// <summary>Waits for the open form of type T.</summary>
 	public static T Find<T>(int pintSeconds) where T : Form
 	{
-		T objForm = null;
-		ProgramFixture.WaitFor(delegate
-		{
-			objForm = ProgramFixture.Ui(delegate
-			{
-				foreach (Form f in Application.OpenForms)
-					if (f is T && f.Visible)
-						return (T)f;
-				return null;
-			});
-			return objForm != null;
-		}, pintSeconds);
-		return objForm;
+		return (T)Driver.Find(typeof(T).Name, pintSeconds);
 	}
 
 	/// <summary>The red button's driver message (30000) to the program's message window.</summary>

@@ -37,8 +37,7 @@ public static class Driver
 		Console.WriteLine("started");
 		if (args[0] == "menu")
 		{
-			MenuItem item = (MenuItem)typeof(frmMain).GetField(args[1], BindingFlags.Instance | BindingFlags.NonPublic).GetValue(utility.gobjMain);
-			utility.gobjMain.BeginInvoke(new MethodInvoker(item.PerformClick));
+			Click(utility.gobjMain, args[1]);
 			for (int i = 2; i < args.Length; i++)
 				if (Answer(args[i], 30) != null)
 					Console.WriteLine("answered " + args[i]);
@@ -63,14 +62,11 @@ public static class Driver
 			for (int i = 1; i < args.Length; i++)
 			{
 				string[] astrStep = args[i].Split('.');
-				Form objForm = null;
-				for (int j = 0; j < 300 && objForm == null; j++, Thread.Sleep(100))
-					objForm = Ui(delegate { foreach (Form f in Application.OpenForms) if (f.GetType().Name == astrStep[0] && f.Visible) return f; return null; });
-				MenuItem item = (MenuItem)objForm.GetType().GetField(astrStep[1], BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(objForm);
+				Form objForm = Find(astrStep[0], 30);
 				IntPtr h = Ui(delegate { return objForm.Handle; });
 				System.Diagnostics.Process.Start("xdotool", "windowfocus " + h.ToInt64()).WaitForExit();
 				Thread.Sleep(500);
-				objForm.BeginInvoke(new MethodInvoker(item.PerformClick));
+				Click(objForm, astrStep[1]);
 				Thread.Sleep(1000);
 			}
 			for (int j = 0; j < 300 && Ui(delegate { return Application.OpenForms.Count > 1 || !utility.gobjMain.Visible; }); j++)
@@ -82,6 +78,40 @@ public static class Driver
 			Environment.Exit(0);
 		}
 		return t.Join(120000) ? 0 : 3;
+	}
+
+	/// <summary>Clicks a menu item (a field of the form); a modal dialog it opens keeps running.</summary>
+	public static void Click(Form pobjForm, string pstrMenuItem)
+	{
+		MenuItem item = (MenuItem)pobjForm.GetType().GetField(pstrMenuItem, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(pobjForm);
+		pobjForm.BeginInvoke(new MethodInvoker(item.PerformClick));
+	}
+
+	/// <summary>Waits up to pintSeconds for the visible open form of the type named pstrType;
+	/// null when none opened.</summary>
+	public static Form Find(string pstrType, int pintSeconds)
+	{
+		DateTime datEnd = DateTime.Now.AddSeconds(pintSeconds);
+		do
+		{
+			try
+			{
+				Form objForm = Ui(delegate
+				{
+					foreach (Form f in Application.OpenForms)
+						if (f.GetType().Name == pstrType && f.Visible)
+							return f;
+					return null;
+				});
+				if (objForm != null)
+					return objForm;
+			}
+			catch
+			{
+			}
+			Thread.Sleep(100);
+		} while (DateTime.Now < datEnd);
+		return null;
 	}
 
 	/// <summary>Presses the button of the open message box whose text starts with pstrButton;
