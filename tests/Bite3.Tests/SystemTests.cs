@@ -40,12 +40,13 @@ public class SystemTests
 		frm = Screen.Find<frmPassword>(20);
 		TypeKeys(Screen.Field<Control>(frm, "txtPassword"), "56580");
 		Dialogs.Key(Screen.Field<Control>(frm, "txtPassword"), Keys.Return);
-		Assert.True(ProgramFixture.WaitFor(delegate { return colSystem.Contains(objCalibration); }, 20));
-		Assert.True(utility.gobjInfo.FactoryMode);
+		// The flag is set after the items are added: waited for, not read at once.
+		Assert.True(ProgramFixture.WaitFor(delegate { return utility.gobjInfo.FactoryMode; }, 20));
+		Assert.True(colSystem.Contains(objCalibration));
 
 		Screen.Click(utility.gobjMain, "mnuSystemFactory");
-		Assert.True(ProgramFixture.WaitFor(delegate { return !colSystem.Contains(objCalibration); }, 20));
-		Assert.False(utility.gobjInfo.FactoryMode);
+		Assert.True(ProgramFixture.WaitFor(delegate { return !utility.gobjInfo.FactoryMode; }, 20));
+		Assert.False(colSystem.Contains(objCalibration));
 	}
 
 	[Fact]
