@@ -38,20 +38,7 @@ public class ProgramFixture : IDisposable
 
 	public static bool WaitFor(Func<bool> pobjCondition, int pintSeconds)
 	{
-		DateTime datEnd = DateTime.Now.AddSeconds(pintSeconds);
-		do
-		{
-			try
-			{
-				if (pobjCondition())
-					return true;
-			}
-			catch
-			{
-			}
-			Thread.Sleep(100);
-		} while (DateTime.Now < datEnd);
-		return false;
+		return Driver.WaitFor(pobjCondition, pintSeconds);
 	}
 
 	/// <summary>Runs on the program's UI thread.</summary>

@@ -69,8 +69,7 @@ public static class Driver
 				Click(objForm, astrStep[1]);
 				Thread.Sleep(1000);
 			}
-			for (int j = 0; j < 300 && Ui(delegate { return Application.OpenForms.Count > 1 || !utility.gobjMain.Visible; }); j++)
-				Thread.Sleep(100);
+			WaitFor(delegate { return Ui(delegate { return Application.OpenForms.Count == 1 && utility.gobjMain.Visible; }); }, 30);
 			GC.Collect();
 			GC.WaitForPendingFinalizers();
 			Thread.Sleep(3000);
@@ -91,62 +90,64 @@ public static class Driver
 	/// null when none opened.</summary>
 	public static Form Find(string pstrType, int pintSeconds)
 	{
+		Form objForm = null;
+		WaitFor(delegate
+		{
+			objForm = Ui(delegate
+			{
+				foreach (Form f in Application.OpenForms)
+					if (f.GetType().Name == pstrType && f.Visible)
+						return f;
+				return null;
+			});
+			return objForm != null;
+		}, pintSeconds);
+		return objForm;
+	}
+
+	/// <summary>Checks pobjCondition every 100 ms (an exception counts as false) until it holds
+	/// or pintSeconds have passed; returns whether it held.</summary>
+	public static bool WaitFor(Func<bool> pobjCondition, int pintSeconds)
+	{
 		DateTime datEnd = DateTime.Now.AddSeconds(pintSeconds);
 		do
 		{
 			try
 			{
-				Form objForm = Ui(delegate
-				{
-					foreach (Form f in Application.OpenForms)
-						if (f.GetType().Name == pstrType && f.Visible)
-							return f;
-					return null;
-				});
-				if (objForm != null)
-					return objForm;
+				if (pobjCondition())
+					return true;
 			}
 			catch
 			{
 			}
 			Thread.Sleep(100);
 		} while (DateTime.Now < datEnd);
-		return null;
+		return false;
 	}
 
 	/// <summary>Presses the button of the open message box whose text starts with pstrButton;
 	/// returns the box's caption, or null when none opened within pintSeconds.</summary>
 	public static string Answer(string pstrButton, int pintSeconds)
 	{
-		DateTime datEnd = DateTime.Now.AddSeconds(pintSeconds);
-		do
+		string strCaption = null;
+		if (!WaitFor(delegate
 		{
-			string strCaption = null;
-			try
+			strCaption = Ui(delegate
 			{
-				strCaption = Ui(delegate
-				{
-					foreach (Form f in Application.OpenForms)
-						if (f.GetType().Name.Contains("MessageBox") && f.Visible)
-							foreach (Control c in f.Controls)
-								if (c is Button && c.Text.Replace("&", "").StartsWith(pstrButton))
-								{
-									f.BeginInvoke(new MethodInvoker(((Button)c).PerformClick));
-									return f.Text;
-								}
-					return null;
-				});
-			}
-			catch
-			{
-			}
-			if (strCaption != null)
-			{
-				Thread.Sleep(500);
-				return strCaption;
-			}
-			Thread.Sleep(100);
-		} while (DateTime.Now < datEnd);
-		return null;
+				foreach (Form f in Application.OpenForms)
+					if (f.GetType().Name.Contains("MessageBox") && f.Visible)
+						foreach (Control c in f.Controls)
+							if (c is Button && c.Text.Replace("&", "").StartsWith(pstrButton))
+							{
+								f.BeginInvoke(new MethodInvoker(((Button)c).PerformClick));
+								return f.Text;
+							}
+				return null;
+			});
+			return strCaption != null;
+		}, pintSeconds))
+			return null;
+		Thread.Sleep(500);
+		return strCaption;
 	}
 }
