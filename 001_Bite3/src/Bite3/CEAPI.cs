@@ -98,6 +98,8 @@ namespace Bite3
 		/// </summary>
 		public class ProcessInfo
 		{
+			public IntPtr hProcess;
+			public IntPtr hThread;
 			public int ProcessId;
 			public int ThreadId;
 
@@ -210,9 +212,8 @@ namespace Bite3
 				if ((pdwValueType == REG_SZ) || (pdwValueType == REG_EXPAND_SZ))
 				{
 					// Length is in bytes and includes the terminating null of two bytes; dropping
-					// one byte leaves an odd count, so GetString decodes only the full characters
-					// and the null is not included.
-					return System.Text.Encoding.Unicode.GetString(vdata, 0, pdwValueLen - 1);
+					// those two bytes leaves only the full characters, so the null is not included.
+					return System.Text.Encoding.Unicode.GetString(vdata, 0, pdwValueLen - 2);
 				}
 				else
 				{
