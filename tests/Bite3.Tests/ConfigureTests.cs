@@ -43,6 +43,11 @@ public class ConfigureTests
 		Assert.Equal(0, objRead.Frequency);
 		Assert.Equal(1, objRead.CTMode);
 		Assert.Equal(0, objRead.AutoTrigger);
+		// A data folder that exists is kept.
+		string strDataCard = Directory.CreateDirectory(Path.Combine(utility.gobjInfo.Location, "DataCard")).FullName;
+		objRead = ProgramFixture.Ui(delegate { clsInfo i = new clsInfo(); i.Refresh("<BITE3.CONFIG><DataPath>" + strDataCard + "</DataPath></BITE3.CONFIG>", false); return i; });
+		Assert.Equal(strDataCard, objRead.DataPath);
+		Assert.True(Directory.Exists(Path.Combine(strDataCard, "Data")));
 		// The save handler ran to its end, the clock included: its user-log line, no error.
 		Assert.Contains("Changing instrument configuration", File.ReadAllText(strUserLog).Substring(intUser));
 		Assert.DoesNotContain("frmConfigureInstrument", File.Exists(strErrorLog) ? File.ReadAllText(strErrorLog).Substring(intError) : "");

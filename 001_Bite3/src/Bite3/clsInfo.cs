@@ -572,7 +572,7 @@ namespace Bite3
 
 
 
-						// DataPath falls back to Location when it is empty or when no file exists
+						// DataPath falls back to Location when it is empty or when no folder exists
 						// at that path.
 						if(DataPath == "")
 
@@ -582,7 +582,7 @@ namespace Bite3
 
 						}
 
-						else if(!File.Exists(DataPath))
+						else if(!Directory.Exists(DataPath))
 
 						{
 
