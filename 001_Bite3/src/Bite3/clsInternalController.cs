@@ -66,7 +66,7 @@ namespace Bite3
                     utility.gobjInfo.AddStatusMessage(99, "Internal controller failed.");
 
                     FWVersion = "N/A";
-                    IsOK = true;
+                    IsOK = !pblnFatal;
                 }
                 else
                 {
