@@ -680,6 +680,9 @@ namespace Bite3
 					}else{
 						strFilePath +=  ".xml" ;
 					}
+				}else{
+					// Temporary tests are stored as per-record files in the tmp directory
+					return TmpCreateFiles() ;
 				}
 
 
