@@ -391,6 +391,8 @@ namespace Bite3
                 mctrlHH.Setup(nudHH, DateTime.Now.Hour, 0, 23);
                 mctrlMM = new clsNumericCtrl();
                 mctrlMM.Setup(nudMM, DateTime.Now.Minute, 0, 59);
+                // Cleared again once the date boxes are filled, so only later edits set it.
+                mblnDateChanged = false;
 
                 mctrlSuspend = new clsDomainCtrl();
                 mctrlSuspend.Setup(upSuspend, utility.gobjInfo.SuspendSeconds, utility.gobjInfo.mcolSuspendItems);
