@@ -2653,12 +2653,14 @@ namespace Bite3
                     if (this.mclsStringTest != null)
                     {
                         // The temporary records are only deleted when the save succeeds. The form
-                        // closes either way, and Closing deletes any that remain.
+                        // only closes after a successful save, so the readings are kept otherwise.
                         if (this.mclsStringTest.SaveStringTest(false))
                         {
                             if (clsStringTest.TmpExists())
                                 clsStringTest.TmpDeleteAll();
                         }
+                        else
+                            return;
                     }
 
                     this.Close();
