@@ -340,7 +340,12 @@ namespace Bite3
 			try
 			{
 				// The bitmap is kept in mbmpSpectrum so Print sends exactly what was last drawn.
-				mbmpSpectrum = new Bitmap(pnlSpectrum.Width, pnlSpectrum.Height);
+				if ((mbmpSpectrum == null) || (mbmpSpectrum.Width != pnlSpectrum.Width) || (mbmpSpectrum.Height != pnlSpectrum.Height))
+				{
+					if (mbmpSpectrum != null)
+						mbmpSpectrum.Dispose();
+					mbmpSpectrum = new Bitmap(pnlSpectrum.Width, pnlSpectrum.Height);
+				}
 				Graphics objScratch = Graphics.FromImage(mbmpSpectrum);
 				objScratch.Clear(Color.White);
 
@@ -360,6 +365,7 @@ namespace Bite3
 				objScratch.DrawString(strData, objFont, objBrush, x, y);
 
 				// Frequency marks
+				objFont.Dispose();
 				objFont = new Font("Verdana", 9, FontStyle.Regular);
 				if (mbWide == false)
 				{
@@ -413,6 +419,7 @@ namespace Bite3
 					mYSpace = (iBottom-iTop) / nNumYTicks;
 					for(y = iBottom; y >= iTop; y-=mYSpace)
 						objScratch.DrawLine(objPen, mXStart, y, mXStart-5, y);
+					objFont.Dispose();
 					objFont = new Font("Verdana", 9, FontStyle.Regular);
 					int intData = Convert.ToInt32(DFTMax);
 					strData = intData.ToString() + "A";
@@ -472,6 +479,10 @@ namespace Bite3
 						}
 					}
 				}
+				objFont.Dispose();
+				objBrush.Dispose();
+				objPen.Dispose();
+				objScratch.Dispose();
 			}
 			catch (Exception ex)
 			{
