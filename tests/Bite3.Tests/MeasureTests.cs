@@ -1,5 +1,7 @@
 using System;
+using System.Globalization;
 using System.IO;
+using System.Threading;
 using System.Windows.Forms;
 using Bite3;
 using Xunit;
@@ -135,6 +137,30 @@ public class MeasureTests
 		Assert.Equal("2.150", Screen.Text(frm, "lblValue3"));
 		Screen.Click(frm, "mnuCancel");
 		Assert.True(ProgramFixture.WaitFor(delegate { return Screen.Find<frmMeasurement>(0) == null; }, 20));
+	}
+
+	[Fact]
+	public void TestParameters_CsvSentToTheBoardRoundTripsUnderCommaDecimalCulture()
+	{
+		CultureInfo objCulture = Thread.CurrentThread.CurrentCulture;
+		Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+		try
+		{
+			stTestParams objSent = new stTestParams();
+			objSent.Freq0 = 50.5f;
+			objSent.Amplitude = 0.25f;
+			objSent.LS_ID = 2;
+			Assert.Equal(27, objSent.CSV.Split(',').Length);
+			stTestParams objRead = new stTestParams();
+			objRead.CSV = objSent.CSV;
+			Assert.Equal(50.5f, objRead.Freq0);
+			Assert.Equal(0.25f, objRead.Amplitude);
+			Assert.Equal(2, objRead.LS_ID);
+		}
+		finally
+		{
+			Thread.CurrentThread.CurrentCulture = objCulture;
+		}
 	}
 
 	[Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml;
 
 namespace Bite3
@@ -90,8 +91,8 @@ namespace Bite3
 				xmlItems += clsXMLUtil.xmlBuildElement("CounterScale", CounterScale.ToString());
 				xmlItems += clsXMLUtil.xmlBuildElement("CounterCount", CounterCount.ToString());
 				xmlItems += clsXMLUtil.xmlBuildElement("DACZero", DACZero.ToString());
-				// Floats are written with the current culture, so a comma decimal separator would
-				// not round-trip through CSV.
+				// Floats are written here with the current culture, unlike in CSV, which uses the
+				// invariant culture.
 				xmlItems += clsXMLUtil.xmlBuildElement("Freq0", Freq0.ToString());
 				xmlItems += clsXMLUtil.xmlBuildElement("Freq1", Freq1.ToString());
 				xmlItems += clsXMLUtil.xmlBuildElement("Freq2", Freq2.ToString());
@@ -169,14 +170,14 @@ namespace Bite3
 		        strCSV = strCSV + CounterScale.ToString() + ", ";
 		        strCSV = strCSV + CounterCount.ToString() + ", ";
 		        strCSV = strCSV + DACZero.ToString() + ", ";
-		        strCSV = strCSV + Freq0.ToString() + ", ";
-		        strCSV = strCSV + Freq1.ToString() + ", ";
-		        strCSV = strCSV + Freq2.ToString() + ", ";
-		        strCSV = strCSV + Freq3.ToString() + ", ";
-		        strCSV = strCSV + Freq4.ToString() + ", ";
+		        strCSV = strCSV + Freq0.ToString(CultureInfo.InvariantCulture) + ", ";
+		        strCSV = strCSV + Freq1.ToString(CultureInfo.InvariantCulture) + ", ";
+		        strCSV = strCSV + Freq2.ToString(CultureInfo.InvariantCulture) + ", ";
+		        strCSV = strCSV + Freq3.ToString(CultureInfo.InvariantCulture) + ", ";
+		        strCSV = strCSV + Freq4.ToString(CultureInfo.InvariantCulture) + ", ";
 		        strCSV = strCSV + SampleCount.ToString() + ", ";
-		        strCSV = strCSV + Amplitude.ToString() + ", ";
-		        strCSV = strCSV + Offset.ToString() + ", ";
+		        strCSV = strCSV + Amplitude.ToString(CultureInfo.InvariantCulture) + ", ";
+		        strCSV = strCSV + Offset.ToString(CultureInfo.InvariantCulture) + ", ";
 		        strCSV = strCSV + SampleFreq.ToString() + ", ";
 		        strCSV = strCSV + SoakTime.ToString() + ", ";
 		        strCSV = strCSV + TPFlags.ToString() + ", ";
@@ -205,14 +206,14 @@ namespace Bite3
 		        CounterScale = Convert.ToUInt16(arrCSV[10]);
 		        CounterCount = Convert.ToUInt16(arrCSV[11]);
 		        DACZero = Convert.ToUInt16(arrCSV[12]);
-		        Freq0 = Convert.ToSingle(arrCSV[13]);
-		        Freq1 = Convert.ToSingle(arrCSV[14]);
-		        Freq2 = Convert.ToSingle(arrCSV[15]);
-		        Freq3 = Convert.ToSingle(arrCSV[16]);
-		        Freq4 = Convert.ToSingle(arrCSV[17]);
+		        Freq0 = Convert.ToSingle(arrCSV[13], CultureInfo.InvariantCulture);
+		        Freq1 = Convert.ToSingle(arrCSV[14], CultureInfo.InvariantCulture);
+		        Freq2 = Convert.ToSingle(arrCSV[15], CultureInfo.InvariantCulture);
+		        Freq3 = Convert.ToSingle(arrCSV[16], CultureInfo.InvariantCulture);
+		        Freq4 = Convert.ToSingle(arrCSV[17], CultureInfo.InvariantCulture);
 		        SampleCount = Convert.ToInt32(arrCSV[18]);
-		        Amplitude = Convert.ToSingle(arrCSV[19]);
-		        Offset = Convert.ToSingle(arrCSV[20]);
+		        Amplitude = Convert.ToSingle(arrCSV[19], CultureInfo.InvariantCulture);
+		        Offset = Convert.ToSingle(arrCSV[20], CultureInfo.InvariantCulture);
 		        SampleFreq = Convert.ToUInt16(arrCSV[21]);
 		        SoakTime = Convert.ToUInt16(arrCSV[22]);
 		        TPFlags = Convert.ToUInt16(arrCSV[23]);
