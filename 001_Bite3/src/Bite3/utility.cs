@@ -160,8 +160,12 @@ namespace Bite3
 		{
 			try
 			{
-				// Try to close things...
-				utility.CleanUp();
+				// Try to close things on the main form's thread...
+				frmMain objMain = gobjMain;
+				if(objMain != null && objMain.InvokeRequired)
+					objMain.Invoke(new ThreadStart(utility.CleanUp));
+				else
+					utility.CleanUp();
 			}
 			finally
 			{
