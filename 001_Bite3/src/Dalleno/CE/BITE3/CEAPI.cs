@@ -217,10 +217,10 @@ namespace Dalleno.CE.BITE3
 				RegQueryValueExW((uint)hKey, ValueName, 0, ref lpType, lpData, ref lpcbData);
 				lpData = new byte[lpcbData];
 				RegQueryValueExW((uint)hKey, ValueName, 0, ref lpType, lpData, ref lpcbData);
-				// Size is in bytes of UTF-16 text, and one byte is dropped from the end before
+				// Size is in bytes of UTF-16 text, and the two-byte terminator is dropped from the end before
 				// decoding; any other value type returns an empty string.
 				if (lpType == REG_SZ || lpType == REG_EXPAND_SZ)
-					return  System.Text.Encoding.Unicode.GetString(lpData, 0, lpcbData -1);
+					return  System.Text.Encoding.Unicode.GetString(lpData, 0, lpcbData -2);
 				else
 					return "";
 			}
