@@ -160,9 +160,9 @@ namespace Dalleno.CE.BITE3
 						if(Subdirectory.Name.Length == 2) {
 							try {
 								System.Globalization.CultureInfo	objRESInfo = new System.Globalization.CultureInfo(Subdirectory.Name);
-								// The name repeats the language code for both parts, e.g. a "de"
+								// The name is the specific culture for the language, e.g. a "de"
 								// folder gives "de-DE".
-								CultureOptions[Count].Name = objRESInfo.TwoLetterISOLanguageName + "-" + objRESInfo.TwoLetterISOLanguageName.ToUpper();
+								CultureOptions[Count].Name = System.Globalization.CultureInfo.CreateSpecificCulture(objRESInfo.Name).Name;
 								CultureOptions[Count].Description = objRESInfo.NativeName;
 								Count++;
 							}
