@@ -91,6 +91,7 @@ namespace Dalleno.CE.BITE3
 		private bool mbRequestCurrent;
 		private bool mbRequestSave;
 		private bool mbRequestCancel;
+		private bool mbSaveFailed;
 
 		public frmMeasurement(bool bDisplayMode)
 		{
@@ -524,8 +525,8 @@ namespace Dalleno.CE.BITE3
 			mTimer.Enabled = false;
 
 			mobjANKeypad = null;
-			// Temporary records are removed on every close, including after a save.
-			if (clsStringTest.TmpExists()) clsStringTest.TmpDeleteAll();
+			// Temporary records are removed on every close, except after a save that failed.
+			if (!mbSaveFailed && clsStringTest.TmpExists()) clsStringTest.TmpDeleteAll();
 		}
 
 		private void mnuComments_Click(object sender, System.EventArgs e)
@@ -2109,6 +2110,8 @@ namespace Dalleno.CE.BITE3
 						if (clsStringTest.TmpExists())
 							clsStringTest.TmpDeleteAll();
 					}
+					else
+						mbSaveFailed = true;
 				}
 
 				this.Close();
