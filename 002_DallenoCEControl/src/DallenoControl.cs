@@ -208,16 +208,16 @@ namespace Dalleno.CE.Control
                     foreach (DirectoryInfo LclDirInfo1 in DrvInfo.GetDirectories())
                     {
                         LclDirInfo = LclDirInfo1;
-                        strCMD += "<DIRECTORY DISPLAY='" + LclDirInfo.Name + "'>" +
-                            LclDirInfo.FullName + "</DIRECTORY>";
+                        strCMD += "<DIRECTORY DISPLAY='" + XmlEscape(LclDirInfo.Name) + "'>" +
+                            XmlEscape(LclDirInfo.FullName) + "</DIRECTORY>";
                     }
 
                     // Get list of files...
                     foreach (FileInfo LclFileInfo1 in DrvInfo.GetFiles())
                     {
                         LclFileInfo = LclFileInfo1;
-                        strCMD += "<FILE DISPLAY='" + LclFileInfo.Name + "' SIZE='" + LclFileInfo.Length + "'>" +
-                            LclFileInfo.FullName + "</FILE>";
+                        strCMD += "<FILE DISPLAY='" + XmlEscape(LclFileInfo.Name) + "' SIZE='" + LclFileInfo.Length + "'>" +
+                            XmlEscape(LclFileInfo.FullName) + "</FILE>";
                     }
                 }
                 return this.BuildResponseXML("GETFILELIST", 0, "", strCMD);
@@ -689,6 +689,12 @@ namespace Dalleno.CE.Control
         {
             if (this.LogEvents)
                 Utility.LogEvent(pstrMessage);
+        }
+
+        private static string XmlEscape(string pstrText)
+        {
+            return pstrText.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;")
+                .Replace("'", "&apos;").Replace("\"", "&quot;");
         }
 
     }

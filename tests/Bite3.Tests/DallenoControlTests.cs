@@ -47,6 +47,11 @@ public class DallenoControlTests : IDisposable
 		XmlElement rsp = mobjPC.Send("GETFILELIST", "<PATH>" + mstrDir + "</PATH>");
 		Assert.Equal("sub", rsp["DATA"]["DIRECTORY"].GetAttribute("DISPLAY"));
 		Assert.Equal("5", rsp["DATA"]["FILE"].GetAttribute("SIZE"));
+
+		// A name with an ampersand and an apostrophe still gives a list that parses.
+		File.WriteAllText(Path.Combine(mstrDir, "R&D's.txt"), "1");
+		rsp = mobjPC.Send("GETFILELIST", "<PATH>" + mstrDir + "</PATH>");
+		Assert.Equal("R&D's.txt", ((XmlElement)rsp.SelectSingleNode("DATA/FILE[@SIZE='1']")).GetAttribute("DISPLAY"));
 	}
 
 	[Fact]
