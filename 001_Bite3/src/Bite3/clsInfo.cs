@@ -438,15 +438,15 @@ namespace Bite3
 							try
 							{
 								CultureInfo ci = new CultureInfo(dir.Name);
-								// "vi" is given the region "VN"; every other folder repeats its
-								// code as the region, so "de" becomes "de-DE".
+								// "vi" is given the region "VN"; every other folder takes the specific
+								// culture of its language, so "de" becomes "de-DE".
 								if(dir.Name == "vi")
 								{
 									CultureOptions[i].Name = ci.TwoLetterISOLanguageName + "-VN";
 								}
 								else
 								{
-									CultureOptions[i].Name = ci.TwoLetterISOLanguageName + "-" + ci.TwoLetterISOLanguageName.ToUpper();
+									CultureOptions[i].Name = CultureInfo.CreateSpecificCulture(ci.Name).Name;
 								}
 								CultureOptions[i].Description = ci.NativeName;
 								i++;
