@@ -81,6 +81,8 @@ namespace Dalleno.CE.BITE3
 		
 		public class ProcessInfo 
 		{
+			public IntPtr hProcess;
+			public IntPtr hThread;
 			public int ProcessId = 0;
 			public int ThreadId =0;
 		}
