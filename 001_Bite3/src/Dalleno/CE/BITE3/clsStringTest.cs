@@ -627,6 +627,8 @@ namespace Dalleno.CE.BITE3
                 if (String == "") return false; 
                 if (pblnTemp)
                 {
+                    // Temporary tests are stored as per-record files in the tmp directory
+                    return TmpCreateFiles();
                 }
                 else
                 {
@@ -644,8 +646,7 @@ namespace Dalleno.CE.BITE3
                     strFile = strFile + @"\" + utility.ToBITE3DateTime(TestDate);
                     if (mblnWithCompression) strFile += ".xmlz"; else strFile += ".xml";
                 }
-                // Compression is used only for final saves. Temporary saves always take the
-                // plain-text branch, with strFile still empty.
+                // Compression is used only for final saves.
                 if (mblnWithCompression && !pblnTemp)
                     CompressionHelper.WriteCompressedFile(XML, strFile);
                 else
