@@ -62,15 +62,15 @@ namespace Dalleno.CE.BITE3
                     mobjParent.SendCMD("RS", "", 1, 0, true);
                     mobjParent.SendCMD("RS", "", 5, 0, true);
                     // With no reply, or after the N/A marker set below on an earlier call, the
-                    // controller is treated as missing. IsOK is still set true, so a missing
-                    // controller does not count as incompatible firmware.
+                    // controller is treated as missing. IsOK is still set true when the call is not
+                    // fatal, so a missing controller does not count as incompatible firmware.
                     if (FWVersion == "" || FWVersion == "N/A")
                     {
                         if (pblnFatal)
                             utility.gobjInfo.SystemState = enuSystemState.FatalError;
                         utility.gobjInfo.AddStatusMessage(99, "Internal controller failed.");
                         FWVersion = "N/A";
-                        IsOK = true;
+                        IsOK = !pblnFatal;
                     }
                     else
                     {
