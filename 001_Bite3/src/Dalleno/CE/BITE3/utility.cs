@@ -134,7 +134,10 @@ namespace Dalleno.CE.BITE3
 		{
 			try
 			{
-				CleanUp();
+				// Closes things on the main form's thread
+				frmMain objMain = gobjMain;
+				if (objMain != null && objMain.InvokeRequired) objMain.Invoke(new ThreadStart(CleanUp));
+				else CleanUp();
 			}
 			finally 
 			{
