@@ -847,15 +847,15 @@ namespace Bite3
 
 					DataPath = clsXMLUtil.xmlReadElement(xNode, "DataPath", DataPath);
 
-					COMInternal = (int)Convert.ToInt32(clsXMLUtil.xmlReadElement(xNode, "COMInternal", COMInternal.ToString()));
+					COMInternal = Convert.ToInt32(clsXMLUtil.xmlReadElement(xNode, "COMInternal", COMInternal.ToString()));
 
-					COMPC = (int)Convert.ToInt32(clsXMLUtil.xmlReadElement(xNode, "COMPC", COMPC.ToString()));
+					COMPC = Convert.ToInt32(clsXMLUtil.xmlReadElement(xNode, "COMPC", COMPC.ToString()));
 
 					COMEncoding = clsXMLUtil.xmlReadElement(xNode, "COMEncoding", COMEncoding);
 
-					DateFormat = (int)Convert.ToInt32(clsXMLUtil.xmlReadElement(xNode, "DateFormat", DateFormat.ToString()));
+					DateFormat = Convert.ToInt32(clsXMLUtil.xmlReadElement(xNode, "DateFormat", DateFormat.ToString()));
 
-					DecimalSeparator = (int)Convert.ToInt32(clsXMLUtil.xmlReadElement(xNode, "DecimalSeparator", DecimalSeparator.ToString()));
+					DecimalSeparator = Convert.ToInt32(clsXMLUtil.xmlReadElement(xNode, "DecimalSeparator", DecimalSeparator.ToString()));
 
 					Culture = clsXMLUtil.xmlReadElement(xNode, "Culture", Culture);
 
@@ -891,19 +891,19 @@ namespace Bite3
 
 
 
-					SuspendSeconds = (int)Convert.ToInt32(clsXMLUtil.xmlReadElement(xNode, "SuspendSeconds", SuspendSeconds.ToString()));
+					SuspendSeconds = Convert.ToInt32(clsXMLUtil.xmlReadElement(xNode, "SuspendSeconds", SuspendSeconds.ToString()));
 
-					AdjustedAverageFactor = (int)Convert.ToInt32(clsXMLUtil.xmlReadElement(xNode, "AdjustedAverageFactor", AdjustedAverageFactor.ToString()));
+					AdjustedAverageFactor = Convert.ToInt32(clsXMLUtil.xmlReadElement(xNode, "AdjustedAverageFactor", AdjustedAverageFactor.ToString()));
 
-					DefaultBaseline = (float)Convert.ToSingle(clsXMLUtil.xmlReadElement(xNode, "DefaultBaseline", DefaultBaseline.ToString()));
+					DefaultBaseline = Convert.ToSingle(clsXMLUtil.xmlReadElement(xNode, "DefaultBaseline", DefaultBaseline.ToString()));
 
-					DefaultWarnPerc = (int)Convert.ToInt32(clsXMLUtil.xmlReadElement(xNode, "DefaultWarnPerc", DefaultWarnPerc.ToString()));
+					DefaultWarnPerc = Convert.ToInt32(clsXMLUtil.xmlReadElement(xNode, "DefaultWarnPerc", DefaultWarnPerc.ToString()));
 
-					DefaultFailPerc = (int)Convert.ToInt32(clsXMLUtil.xmlReadElement(xNode, "DefaultFailPerc", DefaultFailPerc.ToString()));
+					DefaultFailPerc = Convert.ToInt32(clsXMLUtil.xmlReadElement(xNode, "DefaultFailPerc", DefaultFailPerc.ToString()));
 
-					DefaultChangePerc = (int)Convert.ToInt32(clsXMLUtil.xmlReadElement(xNode, "DefaultChangePerc", DefaultChangePerc.ToString()));
+					DefaultChangePerc = Convert.ToInt32(clsXMLUtil.xmlReadElement(xNode, "DefaultChangePerc", DefaultChangePerc.ToString()));
 
-					DefaultDevPerc = (int)Convert.ToInt32(clsXMLUtil.xmlReadElement(xNode, "DefaultDevPerc", DefaultDevPerc.ToString()));
+					DefaultDevPerc = Convert.ToInt32(clsXMLUtil.xmlReadElement(xNode, "DefaultDevPerc", DefaultDevPerc.ToString()));
 
 
 
@@ -911,13 +911,13 @@ namespace Bite3
 
 
 
-					Temperature = (int)Convert.ToInt32(clsXMLUtil.xmlReadElement(xNode, "Temperature", Temperature.ToString()));
+					Temperature = Convert.ToInt32(clsXMLUtil.xmlReadElement(xNode, "Temperature", Temperature.ToString()));
 
 
 
-					Frequency = (int)Convert.ToInt32(clsXMLUtil.xmlReadElement(xNode, "Frequency", Frequency.ToString()));
-					AutoTrigger = (int)Convert.ToInt32(clsXMLUtil.xmlReadElement(xNode, "AutoTrigger", AutoTrigger.ToString()));
-					CTMode = (int)Convert.ToInt32(clsXMLUtil.xmlReadElement(xNode, "CTMode", CTMode.ToString()));
+					Frequency = Convert.ToInt32(clsXMLUtil.xmlReadElement(xNode, "Frequency", Frequency.ToString()));
+					AutoTrigger = Convert.ToInt32(clsXMLUtil.xmlReadElement(xNode, "AutoTrigger", AutoTrigger.ToString()));
+					CTMode = Convert.ToInt32(clsXMLUtil.xmlReadElement(xNode, "CTMode", CTMode.ToString()));
 
 					// Convert.ToBoolean takes the "True"/"False" text that ToString wrote.
 					localCultureSetting = Convert.ToBoolean(clsXMLUtil.xmlReadElement(xNode, "CultureSetting", localCultureSetting.ToString()));
