@@ -438,16 +438,9 @@ namespace Bite3
 							try
 							{
 								CultureInfo ci = new CultureInfo(dir.Name);
-								// "vi" is given the region "VN"; every other folder takes the specific
-								// culture of its language, so "de" becomes "de-DE".
-								if(dir.Name == "vi")
-								{
-									CultureOptions[i].Name = ci.TwoLetterISOLanguageName + "-VN";
-								}
-								else
-								{
-									CultureOptions[i].Name = CultureInfo.CreateSpecificCulture(ci.Name).Name;
-								}
+								// Each folder takes the specific culture of its language, so "de"
+								// becomes "de-DE" and "vi" becomes "vi-VN".
+								CultureOptions[i].Name = CultureInfo.CreateSpecificCulture(ci.Name).Name;
 								CultureOptions[i].Description = ci.NativeName;
 								i++;
 							}
