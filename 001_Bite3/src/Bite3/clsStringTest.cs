@@ -687,7 +687,7 @@ namespace Bite3
 
 
 
-				if ( mblnWithCompression && !pblnTemp ){
+				if ( mblnWithCompression ){
 					// Creates a new file if it doesn't exist, overrides it if it already exists
 					CompressionHelper.WriteCompressedFile( XML, strFilePath );
 				}else{

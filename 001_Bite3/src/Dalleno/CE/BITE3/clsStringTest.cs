@@ -647,7 +647,7 @@ namespace Dalleno.CE.BITE3
                     if (mblnWithCompression) strFile += ".xmlz"; else strFile += ".xml";
                 }
                 // Compression is used only for final saves.
-                if (mblnWithCompression && !pblnTemp)
+                if (mblnWithCompression)
                     CompressionHelper.WriteCompressedFile(XML, strFile);
                 else
                 {
