@@ -65,6 +65,11 @@ public class ConfigureTests
 		// New: Save and New, then Save and Close.
 		Screen.Click(frmSelect, "mnuNew");
 		frmConfigureString frm = Screen.Find<frmConfigureString>(20);
+		// The keypad's backspace (Left) deletes a pending first letter.
+		Dialogs.Key(Screen.Field<Control>(frm, "txtSite"), Keys.D2);
+		Assert.Equal("A", Screen.Text(frm, "txtSite"));
+		Dialogs.Key(Screen.Field<Control>(frm, "txtSite"), Keys.Left);
+		Assert.Equal("", Screen.Text(frm, "txtSite"));
 		SetText(frm, "txtSite", "North");
 		SetText(frm, "txtString", "N1");
 		SetText(frm, "txtBaseline", "0.45");

@@ -196,7 +196,7 @@ namespace Bite3
 				{
 					e.Handled = true;
 					int intSelectionStart = ((TextBox)sender).SelectionStart;
-					if(intSelectionStart > 0)
+					if(intSelectionStart > 0 || mblnCursorBack)
 					{
 						// While a letter is pending the cursor sits before it, so the start is
 						// bumped by one and the pending letter is the one deleted. Example: with

@@ -271,9 +271,9 @@ namespace Dalleno.CE.BITE3
 				} else if (e.KeyCode == System.Windows.Forms.Keys.Left) {
 					e.Handled = true;
 					int intSelectionStart = ((System.Windows.Forms.TextBox) sender).SelectionStart;
-					// At position 0 there is nothing to the left to delete, so the text is left
-					// unchanged.
-					if (intSelectionStart > 0) {
+					// At position 0 with no pending character there is nothing to delete, so the
+					// text is left unchanged.
+					if (intSelectionStart > 0 || mblnCursorBack) {
 						// With a pending character the caret is one position behind it, so the
 						// pending character itself is the one deleted.
 						if (mblnCursorBack == true)
