@@ -66,6 +66,7 @@ public class ConfigureTests
 		Screen.Click(frmSelect, "mnuNew");
 		frmConfigureString frm = Screen.Find<frmConfigureString>(20);
 		// The keypad's backspace (Left) deletes a pending first letter.
+		SetText(frm, "txtSite", "");
 		Dialogs.Key(Screen.Field<Control>(frm, "txtSite"), Keys.D2);
 		Assert.Equal("A", Screen.Text(frm, "txtSite"));
 		Dialogs.Key(Screen.Field<Control>(frm, "txtSite"), Keys.Left);
